@@ -834,7 +834,7 @@ public class EditorManager : MonoBehaviour
 			{
 				// Inland towns cycle Town, City, Factory, Airport and back to Town; a port town is
 				// always reset to Town at port elevation.
-				if (!field.isPortTown() && field.type >= FieldType.Town)
+				if (!field.isPortTown() && field.type >= FieldType.Airport)
 				{
 					if (field.type == FieldType.Town)
 					{

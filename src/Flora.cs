@@ -26,6 +26,17 @@ public class Flora : MeshControl
 	/// set map object
 	public void setMapObject(MapObject obj) { m_map_object = obj; }
 
+	/// tint the field's trees like the field: white unless the field is highlighted
+	public void updateFloraCurrentColor(MapData map, MapField field)
+	{
+		if (!isMod() && !isModColor())
+			return;
+
+		Color col = field.current_color == field.color ? Color.white : field.current_color;
+		for (int i = Mathf.Max(field.flora_vid, 0); i < field.flora_vid + field.flora_vcn && i < m_mcolor.Length; i++)
+			m_mcolor[i] = col;
+	}
+
 	/// forest
 	public void addForest(MapField field, int amount, float radius, bool crosses = false)
 	{

@@ -158,10 +158,7 @@ public class GameLogic
 
     public void setDefeated(int seat)
     {
-        // Defeat is only recorded in single-player; in multiplayer isDefeated stays false for
-        // every seat.
-        if (GameManager.instance.isSingleplayer())
-          this.mDefeated[seat] = true;
+        this.mDefeated[seat] = true;
     }
 
     public int getPlayersLeft()
@@ -416,10 +413,9 @@ public class GameLogic
                     if (land.label != null)
                         land.label.updateLabel(null);
                 }
-                foreach (Army army in this.GetPartyArmies(i))
-                {
-                    army.destroy(-1);
-                }
+                // Backwards: destroy removes the army from this same list.
+                for (int j = this.GetPartyArmies(i).size - 1; j >= 0; j--)
+                    this.GetPartyArmies(i)[j].destroy(-1);
             }
         }
         MapControl.instance.doUpdateBorders();
@@ -469,7 +465,7 @@ public class GameLogic
 			if (army.field.army == army)
 			{
             	army.field.army = GetNextFieldArmy(army.field, army);
-            	if (army.field.isSea())
+            	if (army.field.isSea() && army.field.army == null)
             	{
             	    army.field.ownedByParty = -1;
             	}
@@ -583,8 +579,8 @@ public class GameLogic
         else
         {
             size += army.power;
-            bool hadMen = field.army.manpower > 0f;
-            bool hadTanks = field.army.tankpower > 0f;
+            bool hadMen = army.manpower > 0f;
+            bool hadTanks = army.tankpower > 0f;
             float f = 1f - num2 / num1;
             army.manpower *= f;
             army.tankpower *= f;
@@ -831,9 +827,8 @@ public class GameLogic
 			    SoundTrack.instance.updateTrack(outcome);
 			m_last_power = acurr_power;
 		}
-		// Flag-moved marks last one turn for all seats, so every call clears them.
-		for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++)
-			mFlagMoved[i] = false;
+		// The flag-moved mark lasts this seat's turn.
+		mFlagMoved[seat] = false;
     }
 
     private void CallUp(int seat, BetterList<MapField> fields)

@@ -415,7 +415,7 @@ public class GameManager : MonoBehaviour
 	}
 	public static void takeAISpeech(int seat)
 	{
-		if (seat != -2) return;
+		if (!TableControl.isAI(seat)) return;
 		m__speeches_left[seat]--;
 		if (m__speeches_left[seat] < 0)
 		{
@@ -547,7 +547,7 @@ public class GameManager : MonoBehaviour
 	}
 	public static void takeAIOrder(int seat)
 	{
-		if (seat != -2) return;
+		if (!TableControl.isAI(seat)) return;
 		m_orders_left[seat]--;
 		if (m_orders_left[seat] < 0)
 		{
@@ -973,6 +973,7 @@ public class GameManager : MonoBehaviour
 					m__nukes_left[i] = isSingleplayer() && easy ? 0 : GameSetup.NUKES_AMOUNT;
 					m__bombs_left[i] = (isSingleplayer() && easy ? 1 : GameSetup.BOMBS_AMOUNT);
 					m__towers_left[i] = (isSingleplayer() && easy ? 1 : GameSetup.TOWERS_AMOUNT);
+					m__fixes_left[i] = GameSetup.FIXES_AMOUNT;
 				}
 			}
 		}
@@ -1207,6 +1208,8 @@ public class GameManager : MonoBehaviour
 			{
 				m_selected = m_new_selected;
 				m_new_selected = null;
+				if (Tutorial.instance != null)
+					Tutorial.instance.reportArmySelected();
 				MapControl.instance.highlightFieldsMovement (true, m_selected.army);
 				WindowStaff.instance.ShowHint("[ff0000]Choose a destination for the army.[-]");
 			}
@@ -1587,7 +1590,7 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 		
-		if (!m_logic.IsRepairableFactory(field))
+		if (!m_logic.IsRepairableFactory(field, party))
 		{
 			return;
 		}
@@ -2330,7 +2333,7 @@ public class GameManager : MonoBehaviour
 		send(RFC_RESUME_GAME);
 	}
 	
-	public void setPath(Army army, MapField dest, int men, int tanks, bool moveFlag, bool shortest)
+	public void setPath(Army army, MapField dest, int men, int tanks, bool moveFlag, bool shortest = false)
 	{
 		if (!TNManager.isHosting && !isSingleplayer())
 		{
@@ -2339,6 +2342,8 @@ public class GameManager : MonoBehaviour
 				return;
 			}
 		}
+		if (army.getParty() == GetPlayerSeat() && Tutorial.instance != null)
+			Tutorial.instance.reportArmyMoved();
 		send(RFC_SET_START_PATH,army.getArmyID (),dest.map_x, dest.map_y, men, tanks, moveFlag, shortest);
 	}
 	

@@ -21,8 +21,8 @@ public class Login : MonoBehaviour
 
     public UICheckbox saveSession;
 
-    static string loginURL = "https://www.game-portal.example/auth/app_login.php";
-    static string newsURL = "https://www.game-portal.example/auth/app_news.php";
+    public static string loginURL = "https://www.game-portal.example/auth/app_login.php";
+    public static string newsURL = "https://www.game-portal.example/auth/app_news.php";
 
 
     private static Login mInstance;
@@ -244,7 +244,7 @@ public class Login : MonoBehaviour
                 mTicket = System.Convert.ToUInt32(response[3]);
 
                 // Connection starts only after the ticket is stored, since FinishConnect reads
-                // auth data.
+                // the user id and ticket from here.
                 NetManager.instance.Connect();
             }
         }

@@ -531,7 +531,7 @@ public class MapControl : MonoBehaviour, IMapControl
     /// <summary>
     /// Helper method for visualizing movement options
     /// </summary>
-    public void highlightFieldsMovement(bool doit, Army army)
+    public void highlightFieldsMovement(bool doit, Army army = null)
     {
         // A null army turns the call into a reset, which restores the normal colors.
         if (army == null) doit = false;
@@ -2261,13 +2261,14 @@ public class MapControl : MonoBehaviour, IMapControl
                         }
                     }
 
-                    // Skips an army record as three ints and one float. This must match the size
-                    // Army.serialize writes in non-state mode.
+                    // Skips an army record as x, y, men, tanks (saves above version 1) and one
+                    // float. This must match the size Army.serialize writes in non-state mode.
                     if (sr.ReadBoolean())
                     {
                         sr.ReadInt32();
                         sr.ReadInt32();
                         sr.ReadInt32();
+                        if (saved_version > 1) sr.ReadInt32();
                         sr.ReadSingle();
                     }
                 }

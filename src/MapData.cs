@@ -43,7 +43,7 @@ public class MapData {
 		return mHeight;
 	}
 
-	public void setMapData(MapField[,] data, bool equal) {
+	public void setMapData(MapField[,] data, bool equal = false) {
 		mMap = data;
 		mEqual = equal;
 	}

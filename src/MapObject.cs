@@ -342,7 +342,7 @@ public class MapObject : MeshControl {
 				for (int y = m_chunk_y * MapControl.instance.chunk_size; y < (m_chunk_y + 1) * MapControl.instance.chunk_size; y++) {
 					MapField field = MapControl.instance.getField (x, y);
 					
-					if (field.road && field.type < FieldType.Mountains) {
+					if (field.road && field.type < FieldType.Airport) {
 						m_roads_to_add.Add (field);
 					}
 				}
@@ -510,9 +510,9 @@ public class MapObject : MeshControl {
 				MapField neigh = field.neighbors [i];
 				
 				if (field.type != neigh.type) {
-					// Fertile valley and forest blend without a seam.
-					if ((field.type != FieldType.FertileValley || neigh.type != FieldType.Forest) &&
-						(field.type != FieldType.Forest || neigh.type != FieldType.FertileValley)) {
+					// Farmland and forest blend without a seam.
+					if ((field.type != FieldType.Field || neigh.type != FieldType.Forest) &&
+						(field.type != FieldType.Forest || neigh.type != FieldType.Field)) {
 						doubled = true;
 						// Side i of the neighbour list maps onto face (i + 4) % 6 of the vertex
 						// layout; that face takes the alternate texture.
@@ -522,9 +522,9 @@ public class MapObject : MeshControl {
 			}
 		}
 		
-		// Lowland types and tiles above height 1 are never flipped or rotated, so their texture
-		// stays aligned between neighbours.
-		bool lowland = field.type >= FieldType.Lowland || field.height > 1f;
+		// Airport and the types after it, and tiles above height 1, are never flipped or rotated,
+		// so their texture stays aligned between neighbours.
+		bool lowland = field.type >= FieldType.Airport || field.height > 1f;
 		
 		bool flipUV_X = lowland ? false : Random.value <= 0.5f;
 		bool flipUV_Y = lowland ? false : Random.value <= 0.5f;
@@ -651,7 +651,7 @@ public class MapObject : MeshControl {
 				}
 			}
 			
-			if (field.road && field.type < FieldType.Mountains) {
+			if (field.road && field.type < FieldType.Airport) {
 				m_roads_to_add.Add (field);
 			}
 		}
@@ -681,9 +681,9 @@ public class MapObject : MeshControl {
 				MapField neigh = field.neighbors [i];
 				
 				if (field.type != neigh.type) {
-					// Fertile valley and forest blend without a seam.
-					if ((field.type != FieldType.FertileValley || neigh.type != FieldType.Forest) &&
-						(field.type != FieldType.Forest || neigh.type != FieldType.FertileValley)) {
+					// Farmland and forest blend without a seam.
+					if ((field.type != FieldType.Field || neigh.type != FieldType.Forest) &&
+						(field.type != FieldType.Forest || neigh.type != FieldType.Field)) {
 						doubled = true;
 						alter_sides [(i + 4) % 6] = true;
 					}
@@ -691,7 +691,7 @@ public class MapObject : MeshControl {
 			}
 		}
 		
-		bool lowland = field.type >= FieldType.Lowland || field.height > 1f;
+		bool lowland = field.type >= FieldType.Airport || field.height > 1f;
 		
 		bool flipUV_X = lowland ? false : Random.value <= 0.5f;
 		bool flipUV_Y = lowland ? false : Random.value <= 0.5f;
@@ -848,6 +848,11 @@ public class MapObject : MeshControl {
 			m_flora.updateFloraCurrentColor (m_map, field);
 			m_sea.updateHexFieldCurrentColor (m_map, field, field.current_sea_color, flat, simple);
 		}
+	}
+	
+	// Minimap colour of a field: all 7 vertices from layers_vid get its simple colour.
+	public void updateSimpleFieldColor (MapField field) {
+		updateHexFieldCurrentColor (m_map, field, field.getSimpleColor (), true, true);
 	}
 	
 	public void resetBorders () {

@@ -137,6 +137,8 @@ public class NetManager : MonoBehaviour
 
     private bool m_started = false;
 
+    public static string versionURL = "http://game-portal.example/auth/get_version.php";
+
     public void Connect()
     {
         StartCoroutine(CheckVersion());
@@ -145,7 +147,7 @@ public class NetManager : MonoBehaviour
     private IEnumerator CheckVersion()
     {
         // The random parameter keeps the version check from being served from cache.
-        string url = "http://game-portal.example/auth/get_version.php?rnd=" + UnityEngine.Random.Range(0, 1000000);
+        string url = versionURL + "?rnd=" + UnityEngine.Random.Range(0, 1000000);
 
         WWW www = new WWW(url);
 
@@ -179,6 +181,11 @@ public class NetManager : MonoBehaviour
             // Kongregate ids are offset by 100000000 so they stay apart from portal user ids.
             TNManager.playerAuthId = (uint)(Kongregate.id + 100000000);
             TNManager.playerAuthTicket = 0;
+        }
+        else if (Login.instance != null && Login.instance.ticket != 0)
+        {
+            TNManager.playerAuthId = Login.instance.userID;
+            TNManager.playerAuthTicket = Login.instance.ticket;
         }
         else
         {

@@ -144,14 +144,14 @@ public class WindowIntelligence : MonoBehaviour {
                     desc += "Friendly ";
 
                 // Terrain name precedence: water, mountains, road (only on types ordered before
-                // SEA), wasteland (condition 0 or less), port, capital, then the type name.
+                // Airport), wasteland (condition 0 or less), port, capital, then the type name.
                 if (field.isSea()) {
                     desc += "Water\n";
                 }
                 else if (field.isMountains()) {
                     desc += "Mountains\n";
                 }
-                else if (field.road && (byte)field.type < (byte)MapField.Type.SEA) {
+                else if (field.road && (byte)field.type < (byte)FieldType.Airport) {
                     if (field.condition <= 0)
                         desc += "Dirt ";
                     desc += "Road\n";
@@ -187,7 +187,7 @@ public class WindowIntelligence : MonoBehaviour {
                         desc += "\nsafe from air attacks [ff00ff]Õ[-]\n";
                         desc += "danger of air attacks [ffffff]Õ[-]\n";
                     }
-                    else if (GameManager.instance.getTool() == GameManager.Tools.Bulldozer) {
+                    else if (GameManager.instance.getTool() == GameManager.Tools.Nuke) {
                         desc += "\ninaccessible [000000]Õ[-]\n";
                     }
                     else if (GameManager.instance.getTool() == GameManager.Tools.Bomb) {

@@ -177,7 +177,7 @@ public class WindowTV : MonoBehaviour {
 	/// <param name="other_party">Other party.</param>
 	/// <param name="priority">Priority.</param>
 	public void showNews( string text, int mood, string illustration_0, string illustration_1, string illustration_2, UIAtlas atlas, bool show_small, bool show_big, int other_party, int priority ) {
-		
+		m_news.Add( new News( text, mood, illustration_0, illustration_1, illustration_2, atlas, show_small, show_big, other_party, priority ) );
 	}
 
 	/// <summary>

@@ -302,8 +302,7 @@ public class Ziutek : MonoBehaviour
         MapField to_defend = null;
         bool airport = false;
 
-        // A lone nearby enemy army never triggers a counter-attack or flag move.
-        if ( cea.size > 1 )
+        if ( cea.size > 0 )
         {
             for ( int i = 0; i < cea.size; i++ )
             {
@@ -312,7 +311,7 @@ public class Ziutek : MonoBehaviour
 
                 // Armies on airports take priority, and otherwise the strongest army wins. Fields
                 // in m_recent_moves are not picked.
-                if ( ( to_defend == null || ( to_defend.type != FieldType.Airport && airport ) || to_defend.power < cea[ i ].power && ( !airport || cea[ i ].@field.type == FieldType.Airport ) ) && !taskSetToComplete( to_defend, seat ) )
+                if ( ( to_defend == null || ( to_defend.type != FieldType.Airport && airport ) || to_defend.power < cea[ i ].power && ( !airport || cea[ i ].@field.type == FieldType.Airport ) ) && !taskSetToComplete( cea[ i ].@field, seat ) )
                     to_defend = cea[ i ].@field;
             }
 
@@ -373,10 +372,9 @@ public class Ziutek : MonoBehaviour
                             float need_at_work = 0;
                             for ( int i = 0; i < path.Length; i++ )
                             {
-                                // Keeps the power of the last non-owned field on the path, not the
-                                // sum.
+                                // Sums the power of the non-owned fields on the path.
                                 if ( path[ i ].ownedByParty != seat )
-                                    need_at_work = path[ i ].power;
+                                    need_at_work += path[ i ].power;
                             }
 
                             if ( need_at_work > flag_field.power )
@@ -390,19 +388,19 @@ public class Ziutek : MonoBehaviour
                                 {
                                     MapField field = MapControl.instance.getField( x, y );
 
-                                    if ( my_field == null )
+                                    if ( field == null )
                                         continue;
 
-                                    if ( my_field.ownedByParty == seat )
+                                    if ( field.ownedByParty == seat )
                                         continue;
 
-                                    if ( my_field.power > flag_field.power - need_at_work )
+                                    if ( field.power > flag_field.power - need_at_work )
                                     {
                                         check = true;
                                         break;
                                     }
 
-                                    enemyp += my_field.power;
+                                    enemyp += field.power;
                                 }
 
                                 if ( check )
@@ -722,8 +720,8 @@ public class Ziutek : MonoBehaviour
             if ( army[ i ].isMoving() )
                 continue;
 
-            // army.size counts armies, not power.
-            if ( army[ i ].@field.hasFlag && ( ( army.size < 4000 || danger ) && army.size > 3 ) )
+            // A flag army under 4000 power (or in danger) stays home while the seat has over 3 armies.
+            if ( army[ i ].@field.hasFlag && ( ( army[ i ].power < 4000 || danger ) && army.size > 3 ) )
                 continue;
 
             if ( army[ i ].attacker >= 0 )

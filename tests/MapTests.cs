@@ -1,0 +1,220 @@
+using System;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The map jobs (a map generated from an id and built into chunks, paths and army moves, saved maps)
+/// and the path-finding rules they rest on.
+/// </summary>
+public class MapTests
+{
+    /// <summary>The game scene with a generated map built by MapControl, as the lobby has it built.</summary>
+    static MapControl Build(int id)
+    {
+        TestWorld.Fresh();
+        TestWorld.Load("game");
+        MapControl.instance.initialize(DisplayManager.Screens.Null, id);
+        for (int i = 0; i < 3000 && GameManager.getGameLogic().map == null; i++)   // set on OnMapUpdated
+            TestWorld.Frames(1);
+        Assert.NotNull(GameManager.getGameLogic().map);
+        return MapControl.instance;
+    }
+
+    static string Terrain(MapControl map)
+    {
+        StringBuilder s = new StringBuilder();
+        for (int x = 0; x < map.width; x++)
+            for (int y = 0; y < map.height; y++)
+                s.Append(map.getField(x, y).height.ToString("F3")).Append((int)map.getField(x, y).type).Append(' ');
+        return s.ToString();
+    }
+
+    static MapField Find(Predicate<MapField> match)
+    {
+        for (int x = 1; x < MapControl.instance.width - 1; x++)
+            for (int y = 1; y < MapControl.instance.height - 1; y++)
+                if (match(MapControl.instance.getField(x, y))) return MapControl.instance.getField(x, y);
+        return null;
+    }
+
+    [Fact]
+    public void MapFromIdIsGeneratedAndBuiltIntoChunks()
+    {
+        MapControl map = Build(110042);   // new generator, size digit 1
+        Assert.Equal(50, map.width);
+        string terrain = Terrain(map);
+
+        // The chunk meshes carry the terrain: the collider gives heights and picks fields.
+        MapField land = Find(f => !f.isSea() && f.height < 1f && f.type == FieldType.Grass && Array.TrueForAll(f.neighbors, n => n.type == FieldType.Grass && !n.isSea()));
+        MapObject chunk = map.getChunkByField(land.map_x, land.map_y);
+        RaycastHit hit;
+        Assert.True(chunk.collider.Raycast(new Ray(new Vector3(land.x, 10, land.y), Vector3.down), out hit, 20f));
+        Assert.Equal(land.height, hit.point.y, 3);
+        Assert.Same(land, map.getFieldByTriangleIdx(chunk.getChunkX(), chunk.getChunkY(), hit.triangleIndex));
+
+        Assert.Equal(terrain, Terrain(Build(110042)));
+        Assert.NotEqual(terrain, Terrain(Build(10042)));   // the old generator
+    }
+
+    [Fact]
+    public void ArmyMovesAlongTheFoundPath()
+    {
+        TestWorld.Fresh();
+        TestWorld.Load("login");
+        UnityEngine.Object.FindObjectOfType(typeof(Login)).SendMessage("StartOffline");
+        TestWorld.Frames(3);
+        TestWorld.Click("btn_single_tab");
+        Lobby lobby = (Lobby)TestWorld.Find("lobby_single").GetComponent(typeof(Lobby));
+        lobby.tutorial.isChecked = true;
+        lobby.startSkirmish(1234, null, false);
+        GameLogic logic = GameManager.getGameLogic();
+        for (int i = 0; i < 900 && logic.getPartyFlag(0) == null; i++)
+            TestWorld.Frames(1);
+        TableControl.instance.takeSeat(0);
+        TableControl.instance.SendMessage("switchReady");
+        for (int i = 0; i < 300 && !GameManager.isGameStarted(); i++)
+            TestWorld.Frames(1);
+
+        Army army = logic.GetPartyArmies(0)[0];
+        MapField start = army.field;
+        MapField dest = null;
+        foreach (MapField n in start.neighbors)
+            foreach (MapField m in n.neighbors)
+                if (dest == null && m.ownedByParty == 0 && m.army == null && !m.isSea() && !m.isMountains() && Array.IndexOf(start.neighbors, m) < 0 && m != start)
+                    dest = m;
+        MapField[] path = GameManager.instance.getPlayerPath(start, dest);
+        Assert.Equal(3, path.Length);
+        Assert.Same(start, path[0]);
+
+        GameManager.instance.setPath(army, dest, (int)army.manpower, (int)army.tankpower, false);
+        GameManager.instance.SendMessage("resumeGame");
+        TestWorld.Seconds(PathFinder.getPathTime(path) * GameSetup.TICK_INTERVAL / GameSetup.TIME_SCALE + 2f);
+        Assert.Same(dest, army.field);
+    }
+
+    [Fact]
+    public void MapWithArmiesIsSavedValidatedAndLoaded()
+    {
+        MapControl map = Build(42);
+        MapField field = Find(f => f.ownedByParty >= 0 && f.army == null && !f.isSea());
+        GameManager.AddArmy(field, 30, 7, 1f);
+        map.SaveToSlot(2, "Islands", "me");
+
+        string title, author;
+        Assert.True(MapControl.Validate(2, out title, out author, false));
+        Assert.Equal("Islands", title);
+        MapField[,] loaded = map.Deserialize(2);
+        Army army = loaded[field.map_x, field.map_y].army;
+        Assert.Equal(7f, army.tankpower);
+        Assert.Equal(field.height, loaded[field.map_x, field.map_y].height);
+        Assert.False(MapControl.Validate("bm90IGRlZmxhdGU=", out title, out author, false));
+    }
+
+    /// <summary>
+    /// A hand-drawn map in the game scene, one string per row (odd rows sit half a field right):
+    /// '.' grass, 's' sand, 'r' road, 'M' mountains, '~' sea, 'T' town, 'A' airport of party 0.
+    /// </summary>
+    static MapField[,] Grid(params string[] rows)
+    {
+        TestWorld.Fresh();
+        TestWorld.Load("game");
+        MapField[,] grid = new MapField[rows[0].Length, rows.Length];
+        for (int y = 0; y < rows.Length; y++)
+            for (int x = 0; x < rows[y].Length; x++)
+            {
+                char c = rows[y][x];
+                MapField f = grid[x, y] = new MapField();
+                f.height = c == 'M' ? 1.5f : c == '~' ? -0.5f : 0.5f;
+                f.type = c == 's' ? FieldType.Sand : c == 'T' ? FieldType.Town : c == 'A' ? FieldType.Airport : FieldType.Grass;
+                f.road = c == 'r';
+                if (c == 'A') f.ownedByParty = 0;
+            }
+        MapData map = new MapData();
+        map.setMapData(grid);
+        map.initializeMapQuickly();
+        GameManager.getGameLogic().initialize(map);
+        GameManager.getGameLogic().UpdatePartiesFields();
+        return grid;
+    }
+
+    static string Route(MapField[] path)
+    {
+        if (path == null) return "none";
+        StringBuilder s = new StringBuilder();
+        foreach (MapField f in path) s.Append(f.map_x).Append(',').Append(f.map_y).Append(' ');
+        return s.ToString().Trim();
+    }
+
+    static string Find(MapField[,] g, int x0, int y0, int x1, int y1, bool shortest = false, int party = 0)
+    {
+        return Route(PathFinder.findPath(g[x0, y0], g[x1, y1], null, party, false, false, false, shortest));
+    }
+
+    [Fact]
+    public void MountainsAreImpassable()
+    {
+        MapField[,] g = Grid(
+            "..M..",
+            "..M..",
+            "..M..");
+        Assert.Equal("none", Find(g, 0, 1, 4, 1));
+        Assert.False(PathFinder.canWalk(g[1, 1], g[2, 1], false, null, 0));
+        g = Grid(
+            "..M..",
+            "..M..",
+            ".....");
+        Assert.Equal("0,1 1,2 2,2 3,2 4,1", Find(g, 0, 1, 4, 1));
+    }
+
+    [Fact]
+    public void SeaIsEnteredOnlyFromAPortOrOntoAShip()
+    {
+        MapField[,] g = Grid(".~~.", "..~.", "T~~.");
+        Assert.Equal("none", Find(g, 0, 0, 3, 0));        // inland field: no way to sea
+        Assert.Equal("0,2 1,2 2,1 3,0", Find(g, 0, 2, 3, 0));   // from the port town
+        g[1, 0].ship = new GameObject("ship");
+        Assert.Equal("0,0 1,0 2,0 3,0", Find(g, 0, 0, 3, 0));   // onto the waiting ship
+    }
+
+    [Fact]
+    public void FastestPathTakesTheRoadShortestTheFewestSteps()
+    {
+        MapField[,] g = Grid(
+            "rrrrrrrr",
+            "r.....r.");
+        Assert.Equal("0,1 1,0 2,0 3,0 4,0 5,0 6,0 6,1", Find(g, 0, 1, 6, 1));
+        Assert.Equal("0,1 1,1 2,1 3,1 4,1 5,1 6,1", Find(g, 0, 1, 6, 1, true));
+        Assert.True(PathFinder.moveCost(g[1, 0], g[2, 0]) < PathFinder.moveCost(g[1, 1], g[2, 1]));
+        Assert.True(PathFinder.moveCost(g[1, 1], g[2, 1]) < PathFinder.moveCost(g[1, 1], Grid("s.")[0, 0]));
+    }
+
+    [Fact]
+    public void ArmiesFlyOnlyBetweenTheirPartysWorkingAirports()
+    {
+        MapField[,] g = Grid("A~~~~~~A");
+        Assert.Equal("0,0 7,0", Find(g, 0, 0, 7, 0));
+        Assert.Equal("none", Find(g, 0, 0, 7, 0, false, 1));
+        g[7, 0].condition = 0f;
+        GameManager.getGameLogic().UpdatePartiesFields();
+        Assert.Equal("none", Find(g, 0, 0, 7, 0));
+    }
+
+    [Fact]
+    public void LimitedPathIsThePartWithinOneTurn()
+    {
+        MapField[,] g = Grid("..........");
+        MapField[] path = PathFinder.findPath(g[0, 0], g[9, 0], null, 0, false, false, false, false, true);
+        Assert.True(PathFinder.getPathTime(path) <= GameSetup.MAX_PATH_LENGTH);
+        Assert.True(PathFinder.getPathTime(path) + PathFinder.moveCost(path[path.Length - 1], g[path.Length, 0]) > GameSetup.MAX_PATH_LENGTH);
+        Assert.StartsWith(Route(path), Find(g, 0, 0, 9, 0));
+    }
+
+    [Fact]
+    public void EqualMapsGiveEqualPaths()
+    {
+        string[] open = { ".......", ".......", ".......", "......." };
+        string first = Find(Grid(open), 0, 0, 6, 3);
+        Assert.Equal(first, Find(Grid(open), 0, 0, 6, 3));
+    }
+}
