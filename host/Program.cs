@@ -55,9 +55,9 @@ static class Program
             else if (s_wait > 0) s_wait -= STEP;
             else
             {
+                // One command a frame, so each sees the frame that follows the one before.
                 string line;
-                while (s_next == null && s_wait <= 0 && s_commands.TryTake(out line))
-                    if (!Run(line.Trim())) return 0;
+                if (s_commands.TryTake(out line) && !Run(line.Trim())) return 0;
             }
             long ahead = (long)(frame * STEP * 1000) - clock.ElapsedMilliseconds;
             if (ahead > 0) Thread.Sleep((int)ahead);
@@ -65,10 +65,11 @@ static class Program
     }
 
     /// <summary>
-    /// Runs one command between frames; false on quit.
+    /// Runs one command between frames (a '#' starts a comment); false on quit.
     /// </summary>
     static bool Run(string line)
     {
+        if (line.Contains("#")) line = line.Substring(0, line.IndexOf('#')).Trim();
         string[] w = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return true;
         try

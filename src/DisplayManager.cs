@@ -34,6 +34,11 @@ public class DisplayManager : MonoBehaviour {
     public GameObject tutorial;
     public GameObject war_cry;
     /// <summary>
+    /// The chat checks who may post when it is shown, so it is hidden while connecting and while
+    /// a map is built between the lobby and a room.
+    /// </summary>
+    public GameObject chat;
+    /// <summary>
     /// The tab bar; its lobby panels are shown from here too.
     /// </summary>
     public LobbyTabs lobby_tabs;
@@ -91,6 +96,7 @@ public class DisplayManager : MonoBehaviour {
         pact.SetActive(screen == Screens.Pact);
         game_won.SetActive(screen == Screens.GameWon);
         game_lost.SetActive(screen == Screens.GameLost);
+        chat.SetActive(screen != Screens.Connecting && screen != Screens.Waiting);
 
         bool lobby = screen == Screens.LobbyMulti || screen == Screens.LobbySingle || screen == Screens.LobbyEditor || screen == Screens.LobbyChallenge;
         lobby_tabs.gameObject.SetActive(lobby || screen == Screens.Connecting);

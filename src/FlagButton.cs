@@ -7,7 +7,7 @@ public class FlagButton : MonoBehaviour {
     public UISprite flag;
 
     void OnClick() {
-        TNManager.player.flag = flag.spriteName;
+        TNManager.playerFlag = flag.spriteName;
         ScoreInfo.hideFlags();
     }
 }

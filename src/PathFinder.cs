@@ -50,6 +50,7 @@ public static class PathFinder
 
 		while (open.Count > 0)
 		{
+			// Take the open field with the smallest key.
 			MapField field = null;
 			foreach (KeyValuePair<long, MapField> first in open)
 			{

@@ -104,6 +104,7 @@ public static class Scenes
         Add<ChatExpander>("chat_expander", chat.gameObject).chat = chat;
         chat.chat_entry = Template<ChatEntryObj>("chat_entry");
         chat.chat_entry_join = Template<ChatEntryJoinObj>("chat_entry_join");
+        dm.chat = chat.gameObject;
 
         MapPreview preview = Add<MapPreview>("map_preview", null);
         Button("btn_preview_back", dm.preview, preview, "back");
@@ -178,7 +179,7 @@ public static class Scenes
 
         em.city_name_tool = Obj("city_name_tool", ui);
         em.random_name = Check("chk_random_name", em.city_name_tool, null, null);
-        em.new_name = Label("city_name_text", Input("input_city_name", em.city_name_tool, null, null).gameObject);
+        em.new_name = Input("input_city_name", em.city_name_tool, null, null).GetComponentsInChildren<UILabel>(true)[0];
 
         em.nation_tool = Obj("nation_tool", ui);
         em.nation_buttons = new UIButton[NATIONS.Length];
@@ -424,6 +425,7 @@ public static class Scenes
         {
             ChannelListElement entry = Entry(Obj("challenge_map_" + i, challenge.gameObject));
             entry.map_data = maps[i];
+            entry.map_name.text = MapControl.mapIDtoInfo(int.Parse(maps[i]));
             entry.lobby = challenge;
             Stars stars = entry.gameObject.AddComponent<Stars>();
             stars.entry = entry;
@@ -702,6 +704,7 @@ public static class Scenes
     static UIInput Input(string name, GameObject parent, Component receiver, string method)
     {
         UIInput input = Add<UIInput>(name, parent);
+        Label(name + "_text", input.gameObject);
         if (receiver != null)
         {
             input.eventReceiver = receiver.gameObject;

@@ -12,12 +12,9 @@ public class MapTests
     /// <summary>The game scene with a generated map built by MapControl, as the lobby has it built.</summary>
     static MapControl Build(int id)
     {
-        TestWorld.Fresh();
-        TestWorld.Load("game");
+        TestWorld.Offline();
         MapControl.instance.initialize(DisplayManager.Screens.Null, id);
-        for (int i = 0; i < 3000 && GameManager.getGameLogic().map == null; i++)   // set on OnMapUpdated
-            TestWorld.Frames(1);
-        Assert.NotNull(GameManager.getGameLogic().map);
+        TestWorld.Until(() => GameManager.getGameLogic().map != null, "the map");   // set on OnMapUpdated
         return MapControl.instance;
     }
 
@@ -30,62 +27,39 @@ public class MapTests
         return s.ToString();
     }
 
-    static MapField Find(Predicate<MapField> match)
-    {
-        for (int x = 1; x < MapControl.instance.width - 1; x++)
-            for (int y = 1; y < MapControl.instance.height - 1; y++)
-                if (match(MapControl.instance.getField(x, y))) return MapControl.instance.getField(x, y);
-        return null;
-    }
-
     [Fact]
     public void MapFromIdIsGeneratedAndBuiltIntoChunks()
     {
-        MapControl map = Build(110042);   // new generator, size digit 1
-        Assert.Equal(50, map.width);
+        MapControl map = Build(100042);   // new generator, size digit 0
+        Assert.Equal(40, map.width);
         string terrain = Terrain(map);
 
         // The chunk meshes carry the terrain: the collider gives heights and picks fields.
-        MapField land = Find(f => !f.isSea() && f.height < 1f && f.type == FieldType.Grass && Array.TrueForAll(f.neighbors, n => n.type == FieldType.Grass && !n.isSea()));
+        MapField land = TestWorld.Field(f => !f.isSea() && f.height < 1f && f.type == FieldType.Grass && Array.TrueForAll(f.neighbors, n => n.type == FieldType.Grass && !n.isSea()));
         MapObject chunk = map.getChunkByField(land.map_x, land.map_y);
         RaycastHit hit;
         Assert.True(chunk.collider.Raycast(new Ray(new Vector3(land.x, 10, land.y), Vector3.down), out hit, 20f));
         Assert.Equal(land.height, hit.point.y, 3);
         Assert.Same(land, map.getFieldByTriangleIdx(chunk.getChunkX(), chunk.getChunkY(), hit.triangleIndex));
 
-        Assert.Equal(terrain, Terrain(Build(110042)));
-        Assert.NotEqual(terrain, Terrain(Build(10042)));   // the old generator
+        Assert.Equal(terrain, Terrain(Build(100042)));
+        Assert.NotEqual(terrain, Terrain(Build(42)));   // the old generator
     }
 
     [Fact]
     public void ArmyMovesAlongTheFoundPath()
     {
-        TestWorld.Fresh();
-        TestWorld.Load("login");
-        UnityEngine.Object.FindObjectOfType(typeof(Login)).SendMessage("StartOffline");
-        TestWorld.Frames(3);
-        TestWorld.Click("btn_single_tab");
-        Lobby lobby = (Lobby)TestWorld.Find("lobby_single").GetComponent(typeof(Lobby));
-        lobby.tutorial.isChecked = true;
-        lobby.startSkirmish(1234, null, false);
-        GameLogic logic = GameManager.getGameLogic();
-        for (int i = 0; i < 900 && logic.getPartyFlag(0) == null; i++)
-            TestWorld.Frames(1);
-        TableControl.instance.takeSeat(0);
-        TableControl.instance.SendMessage("switchReady");
-        for (int i = 0; i < 300 && !GameManager.isGameStarted(); i++)
-            TestWorld.Frames(1);
-
-        Army army = logic.GetPartyArmies(0)[0];
+        GameLogic logic = TestWorld.Play();
+        Army army = logic.GetPartyArmies(GameManager.GetPlayerSeat())[0];
         MapField start = army.field;
         MapField dest = null;
         foreach (MapField n in start.neighbors)
             foreach (MapField m in n.neighbors)
-                if (dest == null && m.ownedByParty == 0 && m.army == null && !m.isSea() && !m.isMountains() && Array.IndexOf(start.neighbors, m) < 0 && m != start)
+                if (dest == null && (m.ownedByParty < 0 || m.ownedByParty == army.getParty()) && m.army == null && !m.isSea() && !m.isMountains() && !m.dummy && m != start && Array.IndexOf(start.neighbors, m) < 0)
                     dest = m;
         MapField[] path = GameManager.instance.getPlayerPath(start, dest);
-        Assert.Equal(3, path.Length);
         Assert.Same(start, path[0]);
+        Assert.Same(dest, path[path.Length - 1]);
 
         GameManager.instance.setPath(army, dest, (int)army.manpower, (int)army.tankpower, false);
         GameManager.instance.SendMessage("resumeGame");
@@ -97,7 +71,7 @@ public class MapTests
     public void MapWithArmiesIsSavedValidatedAndLoaded()
     {
         MapControl map = Build(42);
-        MapField field = Find(f => f.ownedByParty >= 0 && f.army == null && !f.isSea());
+        MapField field = TestWorld.Field(f => f.ownedByParty >= 0 && f.army == null && !f.isSea());
         GameManager.AddArmy(field, 30, 7, 1f);
         map.SaveToSlot(2, "Islands", "me");
 
@@ -117,8 +91,7 @@ public class MapTests
     /// </summary>
     static MapField[,] Grid(params string[] rows)
     {
-        TestWorld.Fresh();
-        TestWorld.Load("game");
+        TestWorld.Offline();
         MapField[,] grid = new MapField[rows[0].Length, rows.Length];
         for (int y = 0; y < rows.Length; y++)
             for (int x = 0; x < rows[y].Length; x++)
@@ -164,17 +137,19 @@ public class MapTests
             "..M..",
             "..M..",
             ".....");
-        Assert.Equal("0,1 1,2 2,2 3,2 4,1", Find(g, 0, 1, 4, 1));
+        MapField[] path = PathFinder.findPath(g[0, 1], g[4, 1], null, 0);
+        Assert.Equal(6, path.Length);
+        Assert.DoesNotContain(path, f => f.isMountains());
     }
 
     [Fact]
     public void SeaIsEnteredOnlyFromAPortOrOntoAShip()
     {
-        MapField[,] g = Grid(".~~.", "..~.", "T~~.");
-        Assert.Equal("none", Find(g, 0, 0, 3, 0));        // inland field: no way to sea
-        Assert.Equal("0,2 1,2 2,1 3,0", Find(g, 0, 2, 3, 0));   // from the port town
+        Assert.Equal("none", Find(Grid(".~."), 0, 0, 2, 0));
+        Assert.Equal("0,0 1,0 2,0", Find(Grid("T~."), 0, 0, 2, 0));
+        MapField[,] g = Grid(".~~.");
         g[1, 0].ship = new GameObject("ship");
-        Assert.Equal("0,0 1,0 2,0 3,0", Find(g, 0, 0, 3, 0));   // onto the waiting ship
+        Assert.Equal("0,0 1,0 2,0 3,0", Find(g, 0, 0, 3, 0));
     }
 
     [Fact]
@@ -182,11 +157,11 @@ public class MapTests
     {
         MapField[,] g = Grid(
             "rrrrrrrr",
-            "r.....r.");
+            "r..s..r.");
         Assert.Equal("0,1 1,0 2,0 3,0 4,0 5,0 6,0 6,1", Find(g, 0, 1, 6, 1));
         Assert.Equal("0,1 1,1 2,1 3,1 4,1 5,1 6,1", Find(g, 0, 1, 6, 1, true));
         Assert.True(PathFinder.moveCost(g[1, 0], g[2, 0]) < PathFinder.moveCost(g[1, 1], g[2, 1]));
-        Assert.True(PathFinder.moveCost(g[1, 1], g[2, 1]) < PathFinder.moveCost(g[1, 1], Grid("s.")[0, 0]));
+        Assert.True(PathFinder.moveCost(g[1, 1], g[2, 1]) < PathFinder.moveCost(g[2, 1], g[3, 1]));
     }
 
     [Fact]

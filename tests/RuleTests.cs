@@ -8,39 +8,6 @@ using Xunit;
 /// </summary>
 public class RuleTests
 {
-    /// <summary>The game scene, reached offline as the login's "play offline" does.</summary>
-    static void Offline()
-    {
-        TestWorld.Fresh();
-        TestWorld.Load("login");
-        ((Login)UnityEngine.Object.FindObjectOfType(typeof(Login))).SendMessage("StartOffline");
-        TestWorld.Frames(3);
-    }
-
-    /// <summary>A single-player war on a small generated map: the player on the first nation with a
-    /// capital, computer generals on the others; the first turn is planned and waits (autopause).</summary>
-    static GameLogic Play(bool tutorial = false)
-    {
-        Offline();
-        TestWorld.Click("btn_single_tab");
-        Lobby lobby = (Lobby)TestWorld.Find("lobby_single").GetComponent(typeof(Lobby));
-        lobby.tutorial.isChecked = !tutorial;
-        lobby.startSkirmish(1234, null, false);
-        GameLogic logic = GameManager.getGameLogic();
-        int seat = -1;
-        for (int i = 0; i < 600 && seat < 0; i++)
-        {
-            TestWorld.Frames(1);
-            for (int p = GameSetup.MAX_PARTIES_COUNT - 1; p >= 0; p--)
-                if (logic.getPartyFlag(p) != null) seat = p;
-        }
-        TableControl.instance.takeSeat(seat);
-        TableControl.instance.SendMessage("switchReady");
-        for (int i = 0; i < 300 && !GameManager.isGameStarted() && Tutorial.instance == null; i++)
-            TestWorld.Frames(1);
-        return logic;
-    }
-
     static int Ai(GameLogic logic)
     {
         for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++)
@@ -48,21 +15,10 @@ public class RuleTests
         throw new InvalidOperationException("no computer general");
     }
 
-    static MapField Find(Predicate<MapField> match)
-    {
-        for (int x = 0; x < MapControl.instance.width; x++)
-            for (int y = 0; y < MapControl.instance.height; y++)
-            {
-                MapField f = MapControl.instance.getField(x, y);
-                if (f != null && match(f)) return f;
-            }
-        return null;
-    }
-
-    /// <summary>An empty land field of the party, away from its capital.</summary>
+    /// <summary>An empty land field of the party, not its capital.</summary>
     static MapField Land(int party)
     {
-        return Find(f => f.ownedByParty == party && f.army == null && !f.isSea() && !f.isMountains() && !f.hasFlag);
+        return TestWorld.Field(f => f.ownedByParty == party && f.army == null && !f.isSea() && !f.isMountains() && !f.hasFlag);
     }
 
     static Army Add(MapField field, int men, int tanks)
@@ -78,10 +34,66 @@ public class RuleTests
         void OnMapUpdated(bool changed) { built = true; }
     }
 
+    static int Range(MapField a, MapField b)
+    {
+        return Math.Max(Math.Abs(a.map_x - b.map_x), Math.Abs(a.map_y - b.map_y));
+    }
+
+    /// <summary>A war (see TestWorld.Play) where the computer general farthest from the player has its
+    /// capital held by 1000 men with no other army within 8 fields, three small armies far away, the
+    /// other generals out of the war, and the general past its opening orders, so its next order
+    /// starts with the defence.</summary>
+    static MapField Siege(out int ai)
+    {
+        GameLogic logic = TestWorld.Play();
+        int me = GameManager.GetPlayerSeat();
+        MapField home = logic.getPartyFlag(me);
+        ai = -1;
+        for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++)
+            if (TableControl.isAI(i) && (ai < 0 || Range(home, logic.getPartyFlag(i)) > Range(home, logic.getPartyFlag(ai))))
+                ai = i;
+        MapField flag = logic.getPartyFlag(ai);
+        Assert.True(Range(home, flag) > 12 + 8);   // no army near it may attack the player's capital
+        for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++)
+        {
+            if (i != ai && i != me) logic.setDefeated(i);
+            for (int j = logic.GetPartyArmies(i).size - 1; j >= 0; j--)
+                if (Range(logic.GetPartyArmies(i)[j].field, flag) <= 8) logic.GetPartyArmies(i)[j].destroy(-1);
+        }
+        Add(flag, 1000, 0);
+        for (int i = 0; i < 3; i++)
+        {
+            MapField far = TestWorld.Field(f => f.army == null && !f.isSea() && !f.isMountains() && !f.hasFlag
+                && Range(f, flag) > 10 && Range(f, home) > 14);
+            far.ownedByParty = ai;
+            Add(far, 10, 0);
+        }
+        MemoryStream moves = new MemoryStream();
+        BinaryWriter w = new BinaryWriter(moves);
+        for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++) w.Write(GameSetup.MAX_ORDERS_PER_TURN * 4);
+        moves.Position = 0;
+        Ziutek.instance.deserializeAIData(new BinaryReader(moves));
+        return flag;
+    }
+
+    /// <summary>An army of the party on the capital's neighbour k (k and k+1 are neighbours too).</summary>
+    static Army Beside(MapField flag, int k, int party, int men)
+    {
+        MapField field = flag.neighbors[k % 6];
+        Assert.True(!field.isSea() && !field.isMountains() && !field.dummy);
+        field.ownedByParty = party;
+        return Add(field, men, 0);
+    }
+
+    static void EndTurn()
+    {
+        GameManager.instance.SendMessage("doEndTurn");
+    }
+
     [Fact]
     public void AiGeneralSpendsItsSpeeches()
     {
-        GameLogic logic = Play();
+        GameLogic logic = TestWorld.Play();
         int ai = Ai(logic);
         int left = GameManager.getSpeechesLeft(ai);
         Assert.True(left > 0);
@@ -92,7 +104,7 @@ public class RuleTests
     [Fact]
     public void DefeatIsRecordedInMultiplayer()
     {
-        Offline();
+        TestWorld.Offline();
         Assert.False(GameManager.instance.isSingleplayer());
         GameManager.getGameLogic().setDefeated(3);
         Assert.True(GameManager.getGameLogic().isDefeated(3));
@@ -101,7 +113,7 @@ public class RuleTests
     [Fact]
     public void MovedCapitalCostsMoraleAtTurnEnd()
     {
-        GameLogic logic = Play();
+        GameLogic logic = TestWorld.Play();
         int last = -1;
         for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++)
             if (!logic.isDefeated(i) && logic.GetPartyArmies(i).size > 0) last = i;
@@ -116,7 +128,7 @@ public class RuleTests
     [Fact]
     public void WinnerKeepsOnlyTheKindsOfUnitsItHad()
     {
-        GameLogic logic = Play();
+        GameLogic logic = TestWorld.Play();
         Army tanks = Add(Land(GameManager.GetPlayerSeat()), 0, 50);
         MapField target = Land(Ai(logic));
         Add(target, 10, 0);
@@ -129,7 +141,7 @@ public class RuleTests
     [Fact]
     public void ComputerGeneralRepairsItsFactory()
     {
-        GameLogic logic = Play();
+        GameLogic logic = TestWorld.Play();
         int ai = Ai(logic);
         MapField factory = Land(ai);
         factory.type = FieldType.Factory;
@@ -142,9 +154,9 @@ public class RuleTests
     [Fact]
     public void SeaKeepsItsOwnerWhileAShipStays()
     {
-        GameLogic logic = Play();
+        GameLogic logic = TestWorld.Play();
         int me = GameManager.GetPlayerSeat();
-        MapField coast = Find(f => f.army == null && !f.isSea() && !f.isMountains() && !f.hasFlag
+        MapField coast = TestWorld.Field(f => f.army == null && !f.isSea() && !f.isMountains() && !f.hasFlag
             && Array.Exists(f.neighbors, n => n.isSea() && !n.dummy));
         MapField sea = Array.Find(coast.neighbors, n => n.isSea() && !n.dummy);
         coast.ownedByParty = me;
@@ -161,7 +173,7 @@ public class RuleTests
     [Fact]
     public void UnseatedPartyLosesAllItsArmies()
     {
-        GameLogic logic = Play();
+        GameLogic logic = TestWorld.Play();
         int ai = Ai(logic);
         for (int i = 0; i < 3; i++) Add(Land(ai), 10, 0);
         int[] seats = new int[GameSetup.MAX_PARTIES_COUNT];
@@ -175,14 +187,12 @@ public class RuleTests
     [Fact]
     public void EditorObjectToolCyclesToAirport()
     {
-        TestWorld.Fresh();
-        TestWorld.Load("editor");
+        TestWorld.Editor();
         MapProbe.built = false;
         new GameObject("probe").AddComponent<MapProbe>();
-        for (int i = 0; i < 900 && !MapProbe.built; i++)
-            TestWorld.Frames(1);
+        TestWorld.Until(() => MapProbe.built, "the map");
         EditorManager.instance.SendMessage("EditObject");
-        MapField field = Find(f => !f.isSea() && !f.isMountains() && f.type < FieldType.Airport && f.map_x > 2 && f.map_y > 2
+        MapField field = TestWorld.Field(f => !f.isSea() && !f.isMountains() && f.type < FieldType.Airport && f.map_x > 2 && f.map_y > 2
             && Array.TrueForAll(f.neighbors, n => !n.isSea()));   // inland: a port town stays a town
         FieldType[] seen = new FieldType[4];
         for (int i = 0; i < 4; i++)
@@ -200,7 +210,7 @@ public class RuleTests
     [Fact]
     public void TvPlaysNewsInArrivalOrder()
     {
-        Play();
+        TestWorld.Play();
         WindowTV tv = WindowTV.instance;
         tv.showNews("first story", 0, null, null, null, null, false, false, 0, 1);
         tv.showNews("second story", 2, null, null, null, null, false, false, 0, 0);
@@ -214,7 +224,7 @@ public class RuleTests
     [Fact]
     public void TutorialFollowsArmySelectionAndMove()
     {
-        GameLogic logic = Play(true);
+        GameLogic logic = TestWorld.Play(true);
         Tutorial tutorial = Tutorial.instance;
         tutorial.SendMessage("nextPage");
         tutorial.SendMessage("nextPageShowCapital");
@@ -230,6 +240,53 @@ public class RuleTests
         GameManager.setSelectedField(dest);
         TestWorld.Frames(1);
         GameManager.instance.moveAll(false);
-        Assert.False(tutorial.pages[3].activeSelf);
+        Assert.True(tutorial.pages[4].activeSelf);
+    }
+
+    [Fact]
+    public void AiAnswersALoneEnemyAtItsCapital()
+    {
+        MapField flag = Siege(out int ai);
+        Army enemy = Beside(flag, 0, GameManager.GetPlayerSeat(), 800);
+        Army guard = Beside(flag, 1, ai, 2000);
+        EndTurn();
+        Assert.Same(enemy.field, guard.getFinalDest());
+    }
+
+    [Fact]
+    public void AiSendsItsSecondGuardAtTheSecondEnemy()
+    {
+        MapField flag = Siege(out int ai);
+        int me = GameManager.GetPlayerSeat();
+        Army strong = Beside(flag, 0, me, 800);
+        Army weak = Beside(flag, 2, me, 500);
+        Army first = Beside(flag, 1, ai, 3000);
+        Army second = Beside(flag, 3, ai, 2000);
+        EndTurn();
+        Assert.Same(strong.field, first.getFinalDest());
+        Assert.Same(weak.field, second.getFinalDest());
+    }
+
+    [Fact]
+    public void AiKeepsItsCapitalBesideAStrongerEnemy()
+    {
+        MapField flag = Siege(out int ai);
+        Beside(flag, 0, GameManager.GetPlayerSeat(), 1500);
+        MapField city = flag.neighbors[3];
+        city.type = FieldType.City;
+        city.ownedByParty = ai;
+        city.friendlyParty = ai;
+        Army capital = flag.army;
+        EndTurn();
+        Assert.False(capital.isMoving());
+    }
+
+    [Fact]
+    public void AiSendsOutAStrongCapitalArmyInPeace()
+    {
+        Army capital = Siege(out _).army;
+        capital.manpower = 5000;
+        EndTurn();
+        Assert.True(capital.isMoving());
     }
 }

@@ -33,13 +33,13 @@ public class Portal
         return this;
     }
 
-    public void Stop() { mListener.Close(); }
+    public void Stop() { mListener.Stop(); mListener.Close(); }
 
     void Run()
     {
-        try
+        while (mListener.IsListening)
         {
-            while (true)
+            try
             {
                 HttpListenerContext ctx = mListener.GetContext();
                 string path = ctx.Request.Url.AbsolutePath;
@@ -51,8 +51,8 @@ public class Portal
                 ctx.Response.OutputStream.Write(b, 0, b.Length);
                 ctx.Response.Close();
             }
+            catch (Exception) { } // a request broken off, or the portal stopped
         }
-        catch (Exception) { } // stopped
     }
 
     static Dictionary<string, string> Form(HttpListenerRequest request)
