@@ -76,7 +76,7 @@ static class Program
         {
             switch (w[0])
             {
-                case "click": UICamera.Notify(Find(w[1]), "OnClick", null); break;
+                case "click": Click(Find(w[1])); break;
                 case "hover": UICamera.Notify(Find(w[1]), "OnHover", w[2] == "on"); break;
                 case "type":
                     UIInput input = Input(w[1]);
@@ -113,6 +113,16 @@ static class Program
             Console.WriteLine("error: " + line + ": " + e.Message);
         }
         return true;
+    }
+
+    /// <summary>
+    /// An NGUI click: pressed, released, clicked.
+    /// </summary>
+    static void Click(GameObject go)
+    {
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
     }
 
     static GameObject Find(string name)

@@ -107,13 +107,9 @@ public class DisplayManager : MonoBehaviour {
         lobby_tabs.lobby_editor.SetActive(screen == Screens.LobbyEditor);
         lobby_tabs.lobby_challenge.SetActive(screen == Screens.LobbyChallenge);
 
-        if (screen != Screens.Game) {
-            tutorial.SetActive(false);
-            war_cry.SetActive(false);
-        }
-        else if (!GameManager.isGameStarted()) {
+        if (screen == Screens.Game && !GameManager.isGameStarted()) {
             // The tutorial or the war cry starts the game (GameManager.Update hides the war cry);
-            // later switches back to the game show neither.
+            // later switches back to the game show neither, and they hide themselves.
             tutorial.SetActive(GameManager.show_tutorial);
             war_cry.SetActive(!GameManager.show_tutorial);
         }

@@ -58,6 +58,9 @@ public static class Scenes
         login.background = Sprite("news_background", ui);
         login.updatePanel = Obj("update_panel", ui);
         Button("btn_download", login.updatePanel, login, "DownloadPage");
+        Redirect redirect = Add<Redirect>("redirect", ui);
+        redirect.url = "http://game-portal.example/";
+        Button("btn_redirect", ui, redirect, "DoRedirect");
         login.errorPanel = Obj("error_panel", ui);
         login.errorText = Label("error_text", login.errorPanel);
         login.errorBackground = Sprite("error_background", login.errorPanel);
@@ -563,14 +566,21 @@ public static class Scenes
         WindowTV tv = Add<WindowTV>("window_tv", hud);
         tv.text = Add<ScrollingText>("tv_text", tv.gameObject);
         tv.text.label = Label("tv_text_label", tv.text.gameObject);
+        Button("btn_tv_hide", tv.gameObject, tv, "hideNews");
         Blank(tv, null);
 
         Minimap minimap = Add<Minimap>("minimap", hud);
         minimap.mouse_arrow = new Texture2D(32, 32);
         minimap.mouse_crosshair = new Texture2D(32, 32);
         minimap.cursor = Obj("minimap_cursor", minimap.gameObject);
-        foreach (string zoom in new[] { "zoomIn", "zoomOut", "zoomMin" })
-            Button("btn_" + zoom.ToLower(), hud, rig, zoom);
+        Button("btn_zoommin", hud, rig, "zoomMin");
+        foreach (string zoom in new[] { "zoomIn", "zoomOut" })
+        {
+            // Zooming goes on while the button is held.
+            UIButton button = Button("btn_" + zoom.ToLower(), hud, null, null);
+            Message(button.gameObject, rig, zoom).trigger = UIButtonMessage.Trigger.OnPress;
+            Message(button.gameObject, rig, zoom + "Stop").trigger = UIButtonMessage.Trigger.OnRelease;
+        }
         PathfinderSwitch path = Add<PathfinderSwitch>("pathfinder", hud);
         path.icon = Sprite("pathfinder_icon", path.gameObject);
         Button("btn_pathfinder", path.gameObject, path, "toggle");
@@ -676,11 +686,12 @@ public static class Scenes
         return button;
     }
 
-    static void Message(GameObject go, Component target, string method)
+    static UIButtonMessage Message(GameObject go, Component target, string method)
     {
         UIButtonMessage message = go.AddComponent<UIButtonMessage>();
         message.target = target.gameObject;
         message.functionName = method;
+        return message;
     }
 
     /// <summary>

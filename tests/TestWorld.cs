@@ -146,7 +146,11 @@ public static class TestWorld
 
     public static void Click(string name)
     {
-        UICamera.Notify(Find(name), "OnClick", null);
+        // An NGUI click: pressed, released, clicked.
+        GameObject go = Find(name);
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
         Frames(1);
     }
 }

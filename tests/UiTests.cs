@@ -70,6 +70,7 @@ public class UiTests
         Assert.True(Active("tutorial") && !Active("war_cry"));
 
         // A skirmish with the tutorial hidden: the war cry starts the war.
+        TestWorld.Offline();
         TestWorld.Skirmish();
         Assert.True(Active("war_cry") && !Active("tutorial"));
         TestWorld.Seconds(3);

@@ -36,10 +36,23 @@ public class UIButton : MonoBehaviour
 
 public class UIButtonMessage : MonoBehaviour
 {
+	public enum Trigger { OnClick, OnPress, OnRelease }
+
 	public GameObject target;
 	public string functionName;
+	public Trigger trigger = Trigger.OnClick;
 
 	void OnClick()
+	{
+		if (trigger == Trigger.OnClick) Send();
+	}
+
+	void OnPress(bool isPressed)
+	{
+		if (trigger == (isPressed ? Trigger.OnPress : Trigger.OnRelease)) Send();
+	}
+
+	void Send()
 	{
 		if (enabled && !string.IsNullOrEmpty(functionName))
 			(target != null ? target : gameObject).SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
@@ -99,7 +112,7 @@ public class UIInput : MonoBehaviour
 
 	public void Submit()
 	{
-		if (eventReceiver != null) eventReceiver.SendMessage(functionName, text, SendMessageOptions.DontRequireReceiver);
+		if (enabled && eventReceiver != null) eventReceiver.SendMessage(functionName, text, SendMessageOptions.DontRequireReceiver);
 		selected = false;
 	}
 

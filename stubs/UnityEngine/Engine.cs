@@ -33,7 +33,8 @@ namespace UnityEngine
             Time.time += deltaTime;
             frame++;
             if (Application.pendingLevel != null) Application.Load();
-            if (FrameStart != null) FrameStart();
+            try { if (FrameStart != null) FrameStart(); }
+            catch (Exception e) { Report(e); }
             StartAll();
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.started && Live(mb)) Message(mb, "Update");
