@@ -19,6 +19,7 @@ public static class Scenes
 
     static readonly string[] NATIONS = { "Bluegaria", "Violetnam", "Redosia", "Greenland", "Brownei", "Turquoistan" };
     const int MINIMAP_LAYER = 8;
+    const int UI_LAYER = 9;
 
     static UIFont s_font;
 
@@ -231,7 +232,7 @@ public static class Scenes
         Camera cam = Add<Camera>("main_camera", parent);
         cam.tag = "MainCamera";
         cam.fieldOfView = 15f;
-        cam.cullingMask = ~(1 << MINIMAP_LAYER);
+        cam.cullingMask = ~(1 << MINIMAP_LAYER | 1 << UI_LAYER);
         cam.gameObject.AddComponent<UICamera>();
         return cam;
     }
@@ -573,6 +574,15 @@ public static class Scenes
         minimap.mouse_arrow = new Texture2D(32, 32);
         minimap.mouse_crosshair = new Texture2D(32, 32);
         minimap.cursor = Obj("minimap_cursor", minimap.gameObject);
+        // The minimap is a widget in the lower right corner, seen by the orthographic UI camera:
+        // its local x from 0 to 1 and y from -0.75 to 0.25 cover the map.
+        minimap.gameObject.layer = UI_LAYER;
+        minimap.transform.position = new Vector3(0.8f, -0.55f, 0f);
+        minimap.transform.localScale = new Vector3(0.5f, 0.5f, 1f);
+        Camera ui_camera = Add<Camera>("ui_camera", hud);
+        ui_camera.orthographic = true;
+        ui_camera.orthographicSize = 1f;
+        ui_camera.cullingMask = 1 << UI_LAYER;
         Button("btn_zoommin", hud, rig, "zoomMin");
         foreach (string zoom in new[] { "zoomIn", "zoomOut" })
         {
@@ -599,6 +609,7 @@ public static class Scenes
         SystemMenu menu = Add<SystemMenu>("system_menu", hud);
         menu.settings = Button("btn_settings", menu.gameObject, setup, "toggle");
         menu.save = Button("btn_save_map", menu.gameObject, menu, "SaveMap");
+        menu.save.gameObject.SetActive(false);   // SystemMenu shows it once there is map data to save
         menu.background = Sprite("system_menu_background", menu.gameObject);
         menu.savePanel = SavePanel(hud, true);
         return staff;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Camera (projection maths only, no rendering).
+// Stand-in for the Unity engine (UnityEngine): Camera (perspective and orthographic projection maths only, no rendering).
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,8 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000;
         public int cullingMask = -1;
+        public bool orthographic;
+        public float orthographicSize = 5;
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
@@ -25,7 +27,7 @@ namespace UnityEngine
         }
 
         /// <summary>Half the height of the view at distance z in front of the camera.</summary>
-        float HalfHeight(float z) { return (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * z; }
+        float HalfHeight(float z) { return orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * z; }
 
         /// <summary>Pixels (x, y) and distance z in front of the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 p)
@@ -46,7 +48,7 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 s)
         {
             Vector3 origin = ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane));
-            return new Ray(origin, origin - transform.position);
+            return new Ray(origin, orthographic ? transform.rotation * Vector3.forward : origin - transform.position);
         }
     }
 }
