@@ -43,6 +43,15 @@ public class PlayTests
         return field.army;
     }
 
+    /// <summary>An overwhelming army of the party on a land field beside the capital.</summary>
+    static Army Besieger(MapField capital, int party)
+    {
+        MapField from = Array.Find(capital.neighbors, f => !f.isSea() && !f.isMountains() && !f.dummy);
+        if (from.army != null) from.army.destroy(-1);
+        from.ownedByParty = party;
+        return Add(from, 100000);
+    }
+
     /// <summary>Selects the army on from and points at to, as the mouse does, then clicks the buttons.</summary>
     static void Order(MapField from, MapField to, params string[] clicks)
     {
@@ -234,11 +243,7 @@ public class PlayTests
         GameLogic logic = War();
         int ai = Ai(logic);
         MapField capital = logic.getPartyFlag(ai);
-        MapField from = Array.Find(capital.neighbors, f => !f.isSea() && !f.isMountains() && !f.dummy);
-        if (from.army != null) from.army.destroy(-1);
-        from.ownedByParty = Me;
-        Add(from, 100000);
-        Order(from, capital, "btn_move_all");
+        Order(Besieger(capital, Me).field, capital, "btn_move_all");
         TestWorld.Click("btn_end_turn");
         TestWorld.Until(() => logic.isDefeated(ai), "the fall of the capital");
         Assert.Equal(Me, capital.ownedByParty);
@@ -251,11 +256,7 @@ public class PlayTests
         GameLogic logic = War();
         int ai = Ai(logic);
         MapField capital = logic.getPartyFlag(Me);
-        MapField from = Array.Find(capital.neighbors, f => !f.isSea() && !f.isMountains() && !f.dummy);
-        if (from.army != null) from.army.destroy(-1);
-        from.ownedByParty = ai;
-        Army enemy = Add(from, 100000);
-        logic.LandArmy(enemy, capital);
+        logic.LandArmy(Besieger(capital, ai), capital);
         TestWorld.Until(() => DisplayManager.getCurrentScreen() == DisplayManager.Screens.GameLost, "the lost screen");
         Assert.True(logic.isDefeated(Me));
         Assert.Equal(GameSetup.PARTY_COLORS[ai], TestWorld.Find("lost_flags_conqueror").GetComponent<UISprite>().color);
