@@ -57,7 +57,12 @@ static class Program
             {
                 // One command a frame, so each sees the frame that follows the one before.
                 string line;
-                if (s_commands.TryTake(out line) && !Run(line.Trim())) return 0;
+                if (s_commands.TryTake(out line) && !Run(line.Trim()))
+                {
+                    // As Unity does when the application quits.
+                    PlayerPrefs.Save();
+                    return 0;
+                }
             }
             long ahead = (long)(frame * STEP * 1000) - clock.ElapsedMilliseconds;
             if (ahead > 0) Thread.Sleep((int)ahead);
@@ -90,8 +95,13 @@ static class Program
                     Cameraman.instance.transform.position = new Vector3(f.x, 0f, f.y);
                     UnityEngine.Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(f.x, f.getAbsHeight(), f.y)));
                     break;
-                case "press": UnityEngine.Input.SetMouseButton(0, true); break;
-                case "release": UnityEngine.Input.SetMouseButton(0, false); break;
+                case "press":
+                case "release":
+                    // With a name: that object held or let go, as NGUI tells a button under the mouse.
+                    if (w.Length > 1) UICamera.Notify(Find(w[1]), "OnPress", w[0] == "press");
+                    else UnityEngine.Input.SetMouseButton(0, w[0] == "press");
+                    break;
+                case "mouse": UnityEngine.Input.SetMousePosition(new Vector3(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture), 0f)); break;
                 case "rclick":
                     UnityEngine.Input.SetMouseButton(1, true);
                     s_next = () => UnityEngine.Input.SetMouseButton(1, false);
@@ -140,8 +150,8 @@ static class Program
     }
 
     /// <summary>
-    /// Each active label with text and each active button, by object name, one per line; an army's
-    /// label by its field and party.
+    /// Each active label with text, each active sprite with a picture (but an army's) and each active
+    /// button, by object name, one per line; an army's label by its field and party.
     /// </summary>
     static void Show()
     {
@@ -152,6 +162,9 @@ static class Program
             string name = army != null ? "army " + army.field.map_x + " " + army.field.map_y + " party " + army.getParty() : label.name;
             Console.WriteLine(name + ": " + label.text.Replace("\n", " | "));
         }
+        foreach (UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
+            if (!string.IsNullOrEmpty(sprite.spriteName) && (sprite.transform.parent == null || sprite.transform.parent.GetComponent<Army>() == null))
+                Console.WriteLine(sprite.name + ": sprite " + sprite.spriteName + ", alpha " + sprite.alpha.ToString("0.00", CultureInfo.InvariantCulture));
         foreach (UIButton button in UnityEngine.Object.FindObjectsOfType(typeof(UIButton)))
             Console.WriteLine(button.name + " [" + (button.isEnabled ? "enabled" : "disabled") + "]");
     }

@@ -133,6 +133,13 @@ public class Chat : MonoBehaviour
 		m_init = false;
 	}
 
+	// A join changes who may post and which chat this is: decided again, as when shown again.
+	void OnNetworkJoinChannel(bool success, string error, int slot_time, bool is_new) {
+		if (success) {
+			m_init = false;
+		}
+	}
+
 	public void showLarge() {
 		m_large = true;
 		background.SetActive(true);

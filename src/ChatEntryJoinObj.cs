@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A "room:" chat line announcing a new multiplayer room; clicking it joins that room.
+/// A "room:" chat line announcing a new multiplayer room, shown in a game; clicking it leaves the
+/// game as BackToLobby does and joins that room.
 /// </summary>
 public class ChatEntryJoinObj : MonoBehaviour {
     public UISlicedSprite background;
@@ -10,5 +11,7 @@ public class ChatEntryJoinObj : MonoBehaviour {
 
     void OnClick() {
         TNManager.JoinChannel(room_id, null, GameSetup.VERSION_INT);
+        BackToLobby.resetStuff();
+        Application.LoadLevel("game");
     }
 }

@@ -924,7 +924,7 @@ public class EditorManager : MonoBehaviour
 		}
 		field.destroyObject();
 		field.tower = false;
-		if (field.type >= FieldType.Town)
+		if (field.type >= FieldType.Airport)
 		{
 			// The cleared field takes the terrain of a random neighbor and keeps a road only when
 			// at least two neighbors have roads, so road lines through it stay joined.

@@ -622,7 +622,7 @@ public class GameManager : MonoBehaviour
 		{
 			return;
 		}
-		if (m_tool == Tools.Movement && m_selected == null && field.army != null && field.army.hasPath())
+		if (m_tool == Tools.Movement && m_selected == null && field.army != null && field.army.hasPath() && field.ownedByParty != GetPlayerSeat())
 		{
 			return;
 		}
@@ -707,19 +707,39 @@ public class GameManager : MonoBehaviour
 
         if (NetManager.isConnected())
         {
-            if (NetManager.isOffline() || !NetManager.canFullMultiplayer())
-            {
-                DisplayManager.setScreen(DisplayManager.Screens.LobbyChallenge);
-            }
-            else
-            {
-                DisplayManager.setScreen(DisplayManager.Screens.LobbyMulti);
-            }
+            showLobby();
         }
         else
         {
             DisplayManager.setScreen(DisplayManager.Screens.Connecting);
         }
+	}
+
+	/// <summary>
+	/// The lobby of a connected player: the challenges when offline or unable to play full
+	/// multiplayer, the multiplayer lobby otherwise.
+	/// </summary>
+	private static void showLobby()
+	{
+		if (NetManager.isOffline() || !NetManager.canFullMultiplayer())
+		{
+			DisplayManager.setScreen(DisplayManager.Screens.LobbyChallenge);
+		}
+		else
+		{
+			DisplayManager.setScreen(DisplayManager.Screens.LobbyMulti);
+		}
+	}
+
+	/// <summary>
+	/// The lobby join of a connection made after the scene started leaves the Connecting screen.
+	/// </summary>
+	private void OnNetworkJoinChannel(bool success, string error, int slot_time, bool is_new)
+	{
+		if (success && TNManager.channelID == 0 && DisplayManager.getCurrentScreen() == DisplayManager.Screens.Connecting)
+		{
+			showLobby();
+		}
 	}
 
 	private void Update()

@@ -3,9 +3,10 @@ using UnityEngine;
 
 /// <summary>
 /// The start of the game: the builders of the scenes it loads ("login", also used for "error",
-/// "intro", "game" and "editor"). Each creates the objects its scene holds and joins them as the
-/// scene files did: prefabs are inactive templates, buttons, checkboxes and inputs send their
-/// messages to the methods nothing in the code calls, and art and sound are blank placeholders.
+/// "intro", "game" and "editor") and of the credits, the first scene of a build of their own.
+/// Each creates the objects its scene holds and joins them as the scene files did: prefabs are
+/// inactive templates, buttons, checkboxes and inputs send their messages to the methods nothing
+/// in the code calls, and art and sound are blank placeholders.
 /// Objects a player clicks or types into have plain unique names ("btn_...", "chk_...", "input_...").
 /// </summary>
 public static class Scenes
@@ -36,6 +37,7 @@ public static class Scenes
         Application.RegisterLevel("intro", BuildIntro);
         Application.RegisterLevel("game", BuildGame);
         Application.RegisterLevel("editor", BuildEditor);
+        Application.RegisterLevel("credits", BuildCredits);
     }
 
     #region scenes
@@ -115,7 +117,7 @@ public static class Scenes
 
         Table(dm.seating, preview);
         dm.lobby_tabs = LobbyScreen();
-        WindowStaff staff = Hud(dm.game, gm, rig);
+        WindowStaff staff = Hud(dm.game, gm, rig, preview);
 
         // The speech, the pact menu and the ends of the war.
         Button("btn_give_speech", dm.speech, gm, "giveSpeech");
@@ -201,6 +203,16 @@ public static class Scenes
         army.remove = Check("chk_army_remove", army.gameObject, null, null);
     }
 
+    /// <summary>
+    /// The credits roll: one sign fading in and out, its picture changed for each credit.
+    /// </summary>
+    static void BuildCredits()
+    {
+        Credits credits = Add<Credits>("credits", null);
+        credits.sign = Sprite("credits_sign", credits.gameObject);
+        credits.screen = credits.sign.gameObject.AddComponent<FitToScreen>();
+    }
+
     #endregion
 
     #region parts
@@ -243,9 +255,10 @@ public static class Scenes
     static Cameraman CameraRig()
     {
         Cameraman rig = Add<Cameraman>("cameraman", null);
-        rig.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
         rig.camera = MainCamera(rig.gameObject);
         rig.camera.transform.localPosition = new Vector3(0f, 0f, -110f);
+        // Turned with the camera on it, which keeps its world rotation when attached.
+        rig.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
         return rig;
     }
 
@@ -481,7 +494,7 @@ public static class Scenes
     static void MapChoice(Lobby lobby, string p, string start, string startMethod)
     {
         GameObject g = lobby.gameObject;
-        lobby.map_id = Label(p + "map_seed", g);
+        lobby.map_id = Input(p + "map_seed", g, null, null).GetComponentsInChildren<UILabel>(true)[0];
         GameObject sizes = Obj(p + "map_sizes", g);
         lobby.map_small = Check(p + "chk_map_small", sizes, lobby, "MapSmall", sizes);
         lobby.map_mid = Check(p + "chk_map_mid", sizes, lobby, "MapMid", sizes);
@@ -517,7 +530,7 @@ public static class Scenes
     /// <summary>
     /// The game's HUD: tools, movement, pacts, windows, system menu and settings.
     /// </summary>
-    static WindowStaff Hud(GameObject hud, GameManager gm, Cameraman rig)
+    static WindowStaff Hud(GameObject hud, GameManager gm, Cameraman rig, MapPreview preview)
     {
         string[] tools = { "speech", "treaty", "nuke", "bomb", "tower", "fix" };
         string[] methods = { "showSpeech", "showPact", "setToolNuke", "setToolBomb", "setToolTower", "setToolFix" };
@@ -583,6 +596,7 @@ public static class Scenes
         ui_camera.orthographic = true;
         ui_camera.orthographicSize = 1f;
         ui_camera.cullingMask = 1 << UI_LAYER;
+        Button("btn_game_preview", hud, preview, "preview");
         Button("btn_zoommin", hud, rig, "zoomMin");
         foreach (string zoom in new[] { "zoomIn", "zoomOut" })
         {
@@ -658,12 +672,13 @@ public static class Scenes
     }
 
     /// <summary>
-    /// An inactive template, as a prefab of the scene files.
+    /// An inactive template, as a prefab of the scene files: an asset that outlives a scene load.
     /// </summary>
     static GameObject Prefab(string name)
     {
         GameObject go = new GameObject(name);
         go.isPrefab = true;
+        Object.DontDestroyOnLoad(go);
         return go;
     }
 

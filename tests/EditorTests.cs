@@ -40,10 +40,15 @@ public class EditorTests
     static void Editor(string tool)
     {
         TestWorld.Editor();
-        FieldInfo loaded = typeof(EditorManager).GetField("m_map_loaded", BindingFlags.NonPublic | BindingFlags.Instance);
-        TestWorld.Until(() => EditorManager.instance != null && (bool)loaded.GetValue(EditorManager.instance), "the map");
+        Loaded();
         TestWorld.Click("btn_edit_" + tool);
         TestWorld.Frames(1);
+    }
+
+    static void Loaded()
+    {
+        FieldInfo loaded = typeof(EditorManager).GetField("m_map_loaded", BindingFlags.NonPublic | BindingFlags.Instance);
+        TestWorld.Until(() => EditorManager.instance != null && (bool)loaded.GetValue(EditorManager.instance), "the map");
     }
 
     /// <summary>Inland plain land far from any town.</summary>
@@ -160,9 +165,12 @@ public class EditorTests
     }
 
     [Fact]
-    public void EditedMapIsSavedToASlotAndTheEditorLeft()
+    public void EditedMapIsSavedToASlotLeftAndOpenedAgain()
     {
-        Editor("grass");
+        Editor("army");
+        Type("input_army_men", "400");
+        MapField capital = TestWorld.Field(f => f.hasFlag);
+        Mouse(capital);
         TestWorld.Click("btn_editor_save");
         Type("input_map_title", "Lakes");
         TestWorld.Click("btn_save");
@@ -175,6 +183,12 @@ public class EditorTests
         TestWorld.Click("btn_quit_yes");
         TestWorld.Frames(3);
         Assert.Equal("game", Application.loadedLevelName);
+
+        // The slot opens in the editor, its army with it.
+        TestWorld.Click("btn_editor_tab");
+        TestWorld.Click("btn_editor_saved");
+        Loaded();
+        Assert.Equal(400f, MapControl.instance.getField(capital.map_x, capital.map_y).army.manpower);
     }
 
     [Fact]

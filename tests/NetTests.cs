@@ -175,6 +175,7 @@ public class NetTests : IDisposable
     {
         SignIn("alice", "secret");
         InLobby();
+        Assert.Equal(DisplayManager.Screens.LobbyChallenge, DisplayManager.getCurrentScreen());
         Assert.Equal("alice", TNManager.playerName);
         Assert.False(TNManager.player.isGuest());
     }
@@ -302,16 +303,29 @@ public class NetTests : IDisposable
         Assert.NotEqual("", TNManager.channelData);
     }
 
+    /// <summary>A room announced in the lobby chat, and in a running single player game, where
+    /// clicking the announcement leaves the game for that room's table.</summary>
     [Fact]
-    public void RoomAnnouncementShowsInTheLobbyChat()
+    public void RoomAnnouncementShowsInTheLobbyChatAndJoinsFromAGame()
     {
         TestWorld.Load("game");
         InLobby();
         TestWorld.Click("btn_multi_tab");
         GameClient other = Other();
         Room(other);
-        other.SendRfc(1, 1, Target.AllSaved, -1, new object[] { -1, "[ffff00]Skynet[-]", "room:" + other.channelID + "|new room" });
+        object[] announcement = { -1, "[ffff00]Skynet[-]", "room:" + other.channelID + "|new room" };
+        other.SendRfc(1, 1, Target.AllSaved, -1, announcement);
         TestWorld.Until(() => ChatShows("Skynet[-]: new room"), "the announcement");
+
+        TestWorld.Skirmish();
+        TestWorld.Until(() => GameManager.isGameStarted(), "the war");
+        other.SendRfc(1, 1, Target.AllSaved, -1, announcement);
+        ChatEntryJoinObj join = null;
+        TestWorld.Until(() => (join = (ChatEntryJoinObj)UnityEngine.Object.FindObjectOfType(typeof(ChatEntryJoinObj))) != null, "the announcement in the game");
+        UICamera.Notify(join.gameObject, "OnClick", null);
+        TestWorld.Until(() => DisplayManager.getCurrentScreen() == DisplayManager.Screens.Seating, "the room's table");
+        TestWorld.Frames(1);
+        Assert.StartsWith("Room " + other.channelID, Text("table_room_id"));
     }
 
     /// <summary>A subscriber (days set by the test) sees the full lobby: the room list, filtered to open rooms

@@ -153,6 +153,24 @@ public class PlayTests
     }
 
     [Fact]
+    public void OwnMovingArmyStopsWhenClicked()
+    {
+        War();
+        MapField from = Land(Me);
+        MapField mid = Array.Find(from.neighbors, Open);
+        MapField to = Array.Find(mid.neighbors, f => Open(f) && f != from && Array.IndexOf(from.neighbors, f) < 0);
+        Army army = Add(from, 100);
+        Order(from, to, "btn_move_all");
+        Assert.True(army.hasPath());
+        GameManager.setSelectedField(from);
+        TestWorld.Frames(1);
+        Assert.False(army.hasPath());
+        TestWorld.Click("btn_end_turn");
+        TestWorld.Until(() => GameManager.turnID == 2, "the second turn");
+        Assert.True(army.field == from || army.field == mid);
+    }
+
+    [Fact]
     public void FlagMovesWithItsArmy()
     {
         GameLogic logic = War();
@@ -397,7 +415,7 @@ public class PlayTests
         TestWorld.Offline();
         TestWorld.Click("btn_single_tab");
         Lobby lobby = TestWorld.Find("lobby_single").GetComponent<Lobby>();
-        TestWorld.Find("map_seed").GetComponent<UILabel>().text = "42";
+        TestWorld.Find("map_seed").GetComponent<UIInput>().text = "42";
         TestWorld.Click("chk_map_big");
         Assert.Equal(120042, lobby.GetMapID());
         TestWorld.Click("chk_map_small");

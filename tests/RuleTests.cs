@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -185,7 +186,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void EditorObjectToolCyclesToAirport()
+    public void EditorObjectToolCyclesToAirportAndRemoveToolClearsIt()
     {
         TestWorld.Editor();
         MapProbe.built = false;
@@ -194,9 +195,12 @@ public class RuleTests
         EditorManager.instance.SendMessage("EditObject");
         MapField field = TestWorld.Field(f => !f.isSea() && !f.isMountains() && f.type < FieldType.Airport && f.map_x > 2 && f.map_y > 2
             && Array.TrueForAll(f.neighbors, n => !n.isSea()));   // inland: a port town stays a town
-        FieldType[] seen = new FieldType[4];
-        for (int i = 0; i < 4; i++)
+        Input.SetMousePosition(new Vector3(0f, 100000f, 0f));   // off the map, which would point at its own fields
+        FieldType[] seen = new FieldType[5];
+        for (int i = 0; i < 5; i++)
         {
+            // The fifth click removes the airport: the field becomes land.
+            if (i == 4) EditorManager.instance.SendMessage("EditRemove");
             EditorManager.setHoveredField(field);
             Input.SetMouseButton(0, true);
             TestWorld.Frames(1);
@@ -204,7 +208,8 @@ public class RuleTests
             TestWorld.Frames(1);
             seen[i] = field.type;
         }
-        Assert.Equal(new[] { FieldType.Town, FieldType.City, FieldType.Factory, FieldType.Airport }, seen);
+        Assert.Equal(new[] { FieldType.Town, FieldType.City, FieldType.Factory, FieldType.Airport }, seen.Take(4).ToArray());
+        Assert.True(seen[4] < FieldType.Airport);
     }
 
     [Fact]

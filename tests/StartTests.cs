@@ -74,11 +74,16 @@ public class StartTests
     {
         TestWorld.Offline();
         TestWorld.Click("btn_single_tab");
-        TestWorld.Find("map_seed").GetComponent<UILabel>().text = "1234";
+        // The seed input shows the lobby's random seed until another is typed.
+        TestWorld.Frames(1);
+        Assert.Matches("^[0-9]+$", TestWorld.Find("map_seed_text").GetComponent<UILabel>().text);
+        TestWorld.Find("map_seed").GetComponent<UIInput>().text = "1234";
         TestWorld.Click("chk_map_small");
         TestWorld.Click("chk_hide_tutorial");
         TestWorld.Click("btn_start_generated");
         TestWorld.Until(() => DisplayManager.getCurrentScreen() == DisplayManager.Screens.Seating, "the table");
+        TestWorld.Frames(1);
+        Assert.EndsWith("1234-S", TestWorld.Find("table_room_id").GetComponent<UILabel>().text);
         TestWorld.Click("btn_seat_0");
         TestWorld.Click("btn_ready");
         TestWorld.Until(() => GameManager.isGameStarted(), "the war");

@@ -87,7 +87,7 @@ public static class TestWorld
     {
         Offline();
         Click("btn_editor_tab");
-        Find("editor_map_seed").GetComponent<UILabel>().text = "1234";
+        Find("editor_map_seed").GetComponent<UIInput>().text = "1234";
         Click("btn_editor_generated");
         Until(() => Application.loadedLevelName == "editor", "the editor");
     }

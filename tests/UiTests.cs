@@ -1,9 +1,10 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The screens and the lobby, seating and game-screen jobs that run through DisplayManager,
-/// BackToLobby, ConfirmOverwrite, ChannelListElement, FlagButton and FitToScreen.
+/// BackToLobby, ConfirmOverwrite, ChannelListElement, FlagButton, FitToScreen and Credits.
 /// </summary>
 public class UiTests
 {
@@ -38,7 +39,7 @@ public class UiTests
     }
 
     [Fact]
-    public void MapPreviewGoesBackToTheTable()
+    public void MapPreviewGoesBackToTheTableOrTheGame()
     {
         TestWorld.Offline();
         DisplayManager.setScreen(DisplayManager.Screens.Seating);
@@ -49,6 +50,14 @@ public class UiTests
         TestWorld.Click("btn_preview_back");
         Assert.Equal(DisplayManager.Screens.Seating, DisplayManager.getCurrentScreen());
         Assert.True(Active("btn_ready") && !Active("btn_preview_back"));
+
+        // During a game the HUD's button opens it.
+        TestWorld.Play();
+        TestWorld.Click("btn_game_preview");
+        Assert.Equal(DisplayManager.Screens.PreviewMap, DisplayManager.getCurrentScreen());
+        TestWorld.Click("btn_preview_back");
+        Assert.Equal(DisplayManager.Screens.Game, DisplayManager.getCurrentScreen());
+        Assert.True(Active("btn_end_turn"));
     }
 
     [Fact]
@@ -162,5 +171,22 @@ public class UiTests
         Assert.Equal(1f, kid.alpha);
         TestWorld.Seconds(9f);
         Assert.False(Active("intro_kid"));
+    }
+
+    [Fact]
+    public void CreditsShowTheirFourSignsInTurn()
+    {
+        TestWorld.Fresh();
+        TestWorld.Load("credits");
+        List<string> shown = new List<string>();
+        for (int i = 0; i < 26 / TestWorld.STEP; i++)
+        {
+            GameObject sign = GameObject.Find("credits_sign");
+            string name = sign != null && sign.GetComponent<UISprite>().alpha == 1f ? sign.GetComponent<UISprite>().spriteName : null;
+            if (name != null && !shown.Contains(name)) shown.Add(name);
+            TestWorld.Frames(1);
+        }
+        Assert.Equal(new[] { "credits_game_by", "credits_artworks", "credits_music", "credits_producer" }, shown);
+        Assert.False(Active("credits_sign"));
     }
 }

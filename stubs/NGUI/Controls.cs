@@ -97,11 +97,15 @@ public class UIInput : MonoBehaviour
 {
 	// The focused input, or null.
 	public static UIInput selection;
-	public string text = "";
 	public string defaultText = "";
 	public GameObject eventReceiver;
 	public string functionName = "OnSubmit";
+	string mText = "";
+	string mShown = "";
 	UILabel mLabel;
+
+	// A new text shows at once, on a disabled input too.
+	public string text { get { return mText; } set { mText = value; UpdateLabel(); } }
 
 	// A disabled input cannot take the focus.
 	public bool selected
@@ -118,10 +122,14 @@ public class UIInput : MonoBehaviour
 
 	void OnDisable() { selected = false; }
 
-	// The label below shows the text, or defaultText while the text is empty and unfocused.
-	void LateUpdate()
+	void LateUpdate() { UpdateLabel(); }
+
+	// The label below shows the text, or defaultText while the text is empty and unfocused. It is
+	// written only when that changes, so a text the game gave the label itself stays until then.
+	void UpdateLabel()
 	{
 		if (mLabel == null) { UILabel[] all = GetComponentsInChildren<UILabel>(true); if (all.Length == 0) return; mLabel = all[0]; }
-		mLabel.text = string.IsNullOrEmpty(text) && !selected ? defaultText : text;
+		string shown = string.IsNullOrEmpty(mText) && !selected ? defaultText : mText;
+		if (shown != mShown) mLabel.text = mShown = shown;
 	}
 }

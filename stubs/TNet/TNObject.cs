@@ -17,8 +17,10 @@ public class TNObject : MonoBehaviour
         else if (target != Target.Others) Execute(rfcId, args);
     }
 
+    /// <summary>A message to no player (null) goes to nobody.</summary>
     public void Send(byte rfcId, TNet.Player target, params object[] args)
     {
+        if (target == null) return;
         if (TNManager.isConnected) TNManager.client.SendRfc(id, rfcId, Target.Player, target.id, args);
         else if (target == TNManager.player) Execute(rfcId, args);
     }

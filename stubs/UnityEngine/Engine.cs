@@ -21,11 +21,12 @@ namespace UnityEngine
 
         /// <summary>Tests set this to rethrow exceptions of game callbacks instead of printing them.</summary>
         public static bool ThrowExceptions;
-        /// <summary>Raised at the start of every frame (TNet handles received packets here).</summary>
+        /// <summary>Raised every frame after the Starts, before the Updates (TNet handles received packets here).</summary>
         public static event Action FrameStart;
 
-        /// <summary>One frame of deltaTime seconds: Input, FrameStart, Start, Update, coroutines, Invokes,
-        /// LateUpdate, deferred Destroys, a deferred LoadLevel.</summary>
+        /// <summary>One frame of deltaTime seconds: Input, Start, FrameStart, Update, coroutines, Invokes,
+        /// LateUpdate, deferred Destroys, a deferred LoadLevel. As in Unity, a loaded scene's Starts
+        /// run before the frame's first Update, where TNet handles the received packets.</summary>
         public static void Step(float deltaTime)
         {
             Input.NextFrame();
@@ -33,9 +34,9 @@ namespace UnityEngine
             Time.time += deltaTime;
             frame++;
             if (Application.pendingLevel != null) Application.Load();
+            StartAll();
             try { if (FrameStart != null) FrameStart(); }
             catch (Exception e) { Report(e); }
-            StartAll();
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.started && Live(mb)) Message(mb, "Update");
             AudioSource.Advance(deltaTime);
