@@ -184,11 +184,11 @@ public class Army : MonoBehaviour {
 
         updateDisplay();
 
-        // While on the dynamic layer, depth comes from the id plus 1,000,000 so moving armies draw
-        // above all static ones, which stay below 1,000,000 on typical maps; the 5-step spacing
-        // leaves room for the three widgets.
+        // While on the dynamic layer, depth comes from the id plus (height + 1) * width * 1000, so
+        // moving armies draw above all static ones (see setStatic); the 5-step spacing leaves room
+        // for the three widgets.
         if (m_layer == 1 && MapControl.instance != null) {
-            mBackground.depth = (m_id * 5) + 1000000;
+            mBackground.depth = (m_id * 5) + (MapControl.instance.height + 1) * MapControl.instance.width * 1000;
             mType.depth = mBackground.depth + 1;
             mLabel.depth = mBackground.depth + 2;
         }
@@ -532,7 +532,7 @@ public class Army : MonoBehaviour {
     public void destroy(int conqueror = -1) {
         /* == remove from field == */
 
-        if (mField.army == this) {
+        if (mField != null && mField.army == this) {
             // The field passes to the next army of the same field, if game logic finds one,
             // instead of being left pointing at a removed army.
             mField.army = GameManager.getGameLogic().GetNextFieldArmy(mField, this);
@@ -551,6 +551,9 @@ public class Army : MonoBehaviour {
             mPlane = null;
         }
         mFlying = false;
+
+        if (m_light != null)
+            Destroy(m_light);
 
         mDestroyed = true;
 
@@ -875,10 +878,10 @@ public class Army : MonoBehaviour {
                 m_move_cost = buffer.ReadSingle();
                 // Movement restarts from the saved position, with the elapsed move time reset to
                 // zero.
-                m_start_position = transform.position;
                 Vector3 target_position = new Vector3(buffer.ReadSingle(), buffer.ReadSingle(), buffer.ReadSingle());
 
                 transform.position = target_position;
+                m_start_position = transform.position;
 
                 BetterList<MapField> buff = new BetterList<MapField>();
                 for (int i = 0; i < path_len; i++) {

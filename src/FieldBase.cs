@@ -48,9 +48,9 @@ public class FieldBase
 		set
 		{
 			mCondition = value;
-			// Both branches store value, so any value is accepted, including above 1.
-			if (mCondition < 1f)
-				mCondition = value;
+			// Condition is bounded at 1 (intact).
+			if (mCondition > 1f)
+				mCondition = 1f;
 		}
 	}
 }

@@ -578,7 +578,7 @@ public class GameLogic
         }
         else
         {
-            size += army.power;
+            size += field.army.power;
             bool hadMen = army.manpower > 0f;
             bool hadTanks = army.tankpower > 0f;
             float f = 1f - num2 / num1;
@@ -604,8 +604,8 @@ public class GameLogic
             {
                 CheckGameOver(army.getParty(), conquered);
             }
-            // For a winning attack the explosion is a fifth of the attacker's loss, clamped to
-            // 1..10.
+            // For a winning attack the explosion is a fifth of the power lost on both sides,
+            // clamped to 1..10.
             size = Mathf.Clamp((int)(0.2f * size), 1, 10);
         }
         MapControl.instance.explode(field, intensity, size, true, true, false);
@@ -811,8 +811,10 @@ public class GameLogic
             }
             MapControl.instance.doUpdateBorders();
         }
-		// The soundtrack compares power with the previous turn, skipped on the first turn when no
-		// previous value exists; a gain over 50 is good, a loss over 50 bad.
+		// The soundtrack compares power with the previous turn, skipped on the first turn, which
+		// only stores the value; a gain over 50 is good, a loss over 50 bad.
+		if (seat == GameManager.GetPlayerSeat() && mPlayerTurnsID[seat] == 1)
+			m_last_power = getPartyPower(seat);
 		if (seat == GameManager.GetPlayerSeat() && mPlayerTurnsID[seat] != 1)
 		{
 			float acurr_power = getPartyPower(seat);
@@ -1270,7 +1272,11 @@ public class GameLogic
     {
         int n = buffer.ReadByte();
         if (n <= 0)
+        {
+            // A zero count means every pact was dropped.
+            this.m_pactors = null;
             return;
+        }
         this.m_pactors = new BetterList<int[]>();
         for (int i = 0; i < n; i++)
         {

@@ -773,9 +773,9 @@ public class GameManager : MonoBehaviour
 					}
 					else
 					{
-						if (m_nuke_used)
+						if (m_bomb_used)
 						{
-							setToolNuke();
+							setToolBomb();
 						}
 						selected_bomb.gameObject.SetActive(true);
 						selected_nuke.gameObject.SetActive(false);

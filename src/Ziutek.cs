@@ -382,9 +382,9 @@ public class Ziutek : MonoBehaviour
 
                             bool check = false;
                             float enemyp = 0;
-                            for ( int x = flag_field.map_x - 6; x <= flag_field.map_x + 6; x++ )
+                            for ( int x = my_field.map_x - 6; x <= my_field.map_x + 6; x++ )
                             {
-                                for ( int y = flag_field.map_y - 6; y <= flag_field.map_y + 6; y++ )
+                                for ( int y = my_field.map_y - 6; y <= my_field.map_y + 6; y++ )
                                 {
                                     MapField field = MapControl.instance.getField( x, y );
 
@@ -1159,7 +1159,7 @@ public class Ziutek : MonoBehaviour
                         float p = use.power;
 
                         for ( int j = 0; j < 6; j++ )
-                            if ( use.neighbors[ j ].ownedByParty == seat )
+                            if ( use.neighbors[ j ] != null && use.neighbors[ j ].ownedByParty == seat )
                                 p += use.neighbors[ j ].power;
 
                         BetterList<MapField> others = GameManager.getGameLogic().getTowers();
@@ -1174,7 +1174,7 @@ public class Ziutek : MonoBehaviour
                             float _p = _m.power;
 
                             for ( int l = 0; l < 6; l++ )
-                                if ( _m.neighbors[ l ].ownedByParty == seat )
+                                if ( _m.neighbors[ l ] != null && _m.neighbors[ l ].ownedByParty == seat )
                                     _p += _m.neighbors[ l ].power;
 
                             if ( _p < p )

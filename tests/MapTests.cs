@@ -73,6 +73,10 @@ public class MapTests
         MapControl map = Build(42);
         MapField field = TestWorld.Field(f => f.ownedByParty >= 0 && f.army == null && !f.isSea());
         GameManager.AddArmy(field, 30, 7, 1f);
+        // An army left on land that no nation owns any more is dropped when the map is loaded.
+        MapField lost = TestWorld.Field(f => f.ownedByParty >= 0 && f.army == null && !f.isSea());
+        GameManager.AddArmy(lost, 10, 0, 1f);
+        lost.ownedByParty = -1;
         map.SaveToSlot(2, "Islands", "me");
 
         string title, author;
@@ -82,6 +86,8 @@ public class MapTests
         Army army = loaded[field.map_x, field.map_y].army;
         Assert.Equal(7f, army.tankpower);
         Assert.Equal(field.height, loaded[field.map_x, field.map_y].height);
+        TestWorld.Frames(1);
+        Assert.True(loaded[lost.map_x, lost.map_y].army == null);
         Assert.False(MapControl.Validate("bm90IGRlZmxhdGU=", out title, out author, false));
     }
 

@@ -373,6 +373,10 @@ public class PlayTests
         TestWorld.Click("btn_pact_" + ai);
         Assert.True(logic.isPact(Me, ai));
         Assert.Equal(GameSetup.PACT_REQUEST_AMOUNT - 1, GameManager.getPactRequestsLeft(Me));
+
+        // Pact data with no pacts left in it ends the pact.
+        logic.deserializePacts(new System.IO.BinaryReader(new System.IO.MemoryStream(new byte[] { 0 })));
+        Assert.False(logic.isPact(Me, ai));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -84,6 +85,12 @@ public class RuleTests
         Assert.True(!field.isSea() && !field.isMountains() && !field.dummy);
         field.ownedByParty = party;
         return Add(field, men, 0);
+    }
+
+    /// <summary>A seat's count of what it has left, as GameManager keeps them.</summary>
+    static int[] Left(string counts)
+    {
+        return (int[])typeof(GameManager).GetField(counts, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
     static void EndTurn()
@@ -284,6 +291,60 @@ public class RuleTests
         Army capital = flag.army;
         EndTurn();
         Assert.False(capital.isMoving());
+    }
+
+    [Fact]
+    public void AiMovesItsCapitalAwayFromAStrongerEnemy()
+    {
+        MapField flag = Siege(out int ai);
+        MapField threat = MapControl.instance.getField(flag.map_x + 5, flag.map_y);
+        MapField city = MapControl.instance.getField(flag.map_x - 3, flag.map_y);
+        for (int x = flag.map_x - 3; x <= flag.map_x + 5; x++)   // open land along the row
+        {
+            MapField f = MapControl.instance.getField(x, flag.map_y);
+            if (f == flag) continue;
+            f.type = FieldType.Grass;
+            f.height = 0.5f;
+            f.ownedByParty = ai;
+        }
+        city.type = FieldType.City;
+        city.friendlyParty = ai;
+        threat.ownedByParty = GameManager.GetPlayerSeat();
+        Add(threat, 1500, 0);
+        Army capital = flag.army;
+        EndTurn();
+        Assert.True(capital.isMoving());
+        Assert.True(Range(capital.getFinalDest(), threat) > 6);
+    }
+
+    [Fact]
+    public void AiWithoutTowersPassesOverTheLandBeyondTheMapEdge()
+    {
+        GameLogic logic = TestWorld.Play();
+        int ai = Ai(logic);
+        // Land on the map's edge, as the editor paints it: the links beyond the edge copy its
+        // height, and every second turn a party spreads onto them as onto any free land beside its
+        // own. Roads keep the towers off the fields on the map.
+        MapField edge = MapControl.instance.getField(MapControl.instance.width / 2, 0);
+        MapField next = Array.Find(edge.neighbors, n => !n.dummy);
+        foreach (MapField f in edge.neighbors.Concat(new[] { edge }))
+        {
+            if (f.dummy || f == edge || f == next)
+            {
+                f.type = FieldType.Grass;
+                f.height = 0.5f;
+                f.ownedByParty = ai;
+            }
+            f.road = !f.dummy;
+        }
+        Army army = Add(edge, 100, 0);
+        army.waitForReinforcement = 0;
+        Add(next, 10, 0);
+        Left("m__towers_left")[ai] = 0;
+        Left("m_orders_left")[ai] = GameSetup.MAX_ORDERS_PER_TURN;
+        typeof(Ziutek).GetMethod("moveArmy", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(Ziutek.instance, new object[] { army, next, ai, 1f, false });
+        Assert.False(edge.tower);
     }
 
     [Fact]
