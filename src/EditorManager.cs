@@ -564,7 +564,7 @@ public class EditorManager : MonoBehaviour
 		}
 		this.updateField(field, wland, wmountains, true, true, false);
 		// Once the field dips below zero, neighboring towns without a harbour lose their capital
-		// flag and are rebuilt through setObject with change kept true.
+		// flag and are rebuilt through setObject with change kept true, keeping their names.
 		if (field.height < 0f)
 		{
 			for (int i = 0; i < 6; i++)
@@ -573,7 +573,7 @@ public class EditorManager : MonoBehaviour
 				if (mapField.type >= FieldType.Town && mapField.harbour == null)
 				{
 					this.RemoveTarget(mapField);
-					this.setObject(mapField, false, null, true);
+					this.setObject(mapField, false, mapField.getCityName(), true);
 				}
 			}
 		}

@@ -300,13 +300,13 @@ public class MapControl : MonoBehaviour, IMapControl
 
         m_camera = (Cameraman)GameObject.FindObjectOfType(typeof(Cameraman));
 
-        m_chunks = new MapObject[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
-        m_do_update_colors = new bool[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
-        m_do_update_destruction = new bool[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
-        m_do_update_flora = new bool[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
-        m_do_update_roads = new bool[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
-        m_do_update_normals = new bool[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
-        m_chunks_mini = new MapObject[(int)Mathf.Ceil(width / chunk_size), (int)Mathf.Ceil(height / chunk_size)];
+        m_chunks = new MapObject[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
+        m_do_update_colors = new bool[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
+        m_do_update_destruction = new bool[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
+        m_do_update_flora = new bool[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
+        m_do_update_roads = new bool[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
+        m_do_update_normals = new bool[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
+        m_chunks_mini = new MapObject[(int)Mathf.Ceil(width / (float)chunk_size), (int)Mathf.Ceil(height / (float)chunk_size)];
         // Every chunk starts dirty so the first frames paint all colors.
         for(int i = 0; i < m_do_update_colors.GetLength(0); i++)
         {
@@ -1471,8 +1471,8 @@ public class MapControl : MonoBehaviour, IMapControl
             if (field == null) continue;
             if (field.isSea()) continue;
 
-            // The upper bound of Range is exclusive for ints, so side 5 is never picked.
-            int side = UnityEngine.Random.Range(0, 5);
+            // The upper bound of Range is exclusive for ints, so 6 picks any of the six sides.
+            int side = UnityEngine.Random.Range(0, 6);
             if (field.neighbors[side].isSea())
             {
                 //Compare fields
@@ -1507,8 +1507,8 @@ public class MapControl : MonoBehaviour, IMapControl
     {
         int cx = x / chunk_size;
         int cy = y / chunk_size;
-        if (cx < 0 || cx >= (int)Mathf.Ceil(width / chunk_size)) return;
-        if (cy < 0 || cy >= (int)Mathf.Ceil(height / chunk_size)) return;
+        if (cx < 0 || cx >= (int)Mathf.Ceil(width / (float)chunk_size)) return;
+        if (cy < 0 || cy >= (int)Mathf.Ceil(height / (float)chunk_size)) return;
 
         if (m_chunks[cx, cy] == null)
         {
@@ -1533,8 +1533,8 @@ public class MapControl : MonoBehaviour, IMapControl
     {
         int cx = x / chunk_size;
         int cy = y / chunk_size;
-        if (cx < 0 || cx >= (int)Mathf.Ceil(width / chunk_size)) return;
-        if (cy < 0 || cy >= (int)Mathf.Ceil(height / chunk_size)) return;
+        if (cx < 0 || cx >= (int)Mathf.Ceil(width / (float)chunk_size)) return;
+        if (cy < 0 || cy >= (int)Mathf.Ceil(height / (float)chunk_size)) return;
 
         if (m_chunks[cx, cy] == null) return;
         m_chunks[cx, cy].addBorder(x, y, side, alpha);
@@ -1544,8 +1544,8 @@ public class MapControl : MonoBehaviour, IMapControl
     {
         int cx = x / chunk_size;
         int cy = y / chunk_size;
-        if (cx < 0 || cx >= (int)Mathf.Ceil(width / chunk_size)) return;
-        if (cy < 0 || cy >= (int)Mathf.Ceil(height / chunk_size)) return;
+        if (cx < 0 || cx >= (int)Mathf.Ceil(width / (float)chunk_size)) return;
+        if (cy < 0 || cy >= (int)Mathf.Ceil(height / (float)chunk_size)) return;
 
         if (m_chunks[cx, cy] == null) return;
         m_chunks[cx, cy].addContamination(x, y);
@@ -1623,8 +1623,8 @@ public class MapControl : MonoBehaviour, IMapControl
         int cx = x / chunk_size;
         int cy = y / chunk_size;
 
-        if (cx < 0 || cx >= (int)Mathf.Ceil(width / chunk_size)) return null;
-        if (cy < 0 || cy >= (int)Mathf.Ceil(height / chunk_size)) return null;
+        if (cx < 0 || cx >= (int)Mathf.Ceil(width / (float)chunk_size)) return null;
+        if (cy < 0 || cy >= (int)Mathf.Ceil(height / (float)chunk_size)) return null;
 
         MapObject item = m_chunks[cx, cy];
         // Putting the fetched chunk into the current mode makes it buffer changes until endAdd or
@@ -1638,8 +1638,8 @@ public class MapControl : MonoBehaviour, IMapControl
         int cx = x / chunk_size;
         int cy = y / chunk_size;
 
-        if (cx < 0 || cx >= (int)Mathf.Ceil(width / chunk_size)) return null;
-        if (cy < 0 || cy >= (int)Mathf.Ceil(height / chunk_size)) return null;
+        if (cx < 0 || cx >= (int)Mathf.Ceil(width / (float)chunk_size)) return null;
+        if (cy < 0 || cy >= (int)Mathf.Ceil(height / (float)chunk_size)) return null;
 
         MapObject item = m_chunks_mini[cx, cy];
         if (m_add) item.startAdd();
@@ -1692,8 +1692,8 @@ public class MapControl : MonoBehaviour, IMapControl
         {
             yield break;
         }
-        int cw = m_map.getWidth()/chunk_size;
-        int ch = m_map.getHeight()/chunk_size;
+        int cw = (int)Mathf.Ceil(m_map.getWidth() / (float)chunk_size);
+        int ch = (int)Mathf.Ceil(m_map.getHeight() / (float)chunk_size);
 
         for (int x = 0; x < cw; x++)
         {

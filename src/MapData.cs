@@ -401,7 +401,7 @@ public class MapData {
 		int hgt = mHeight;
 		// The outermost ring is black. The ring just inside it is black land with white sea and
 		// clouds.
-		if (mx <= 0 || my <= 0 || mx >= wdt - 1 || my >= hgt - 1) {
+		if (mx <= 1 || my <= 1 || mx >= wdt - 2 || my >= hgt - 2) {
 			field.color = field.current_color = Color.black;
 			if (mx == 0 || my == 0 || mx == wdt - 1 || my == hgt - 1) {
 				field.clouds_color = field.sea_color = field.current_sea_color = Color.black;

@@ -311,9 +311,9 @@ public class MapGenerator {
 		}
 
 		// create special buildings
-		BetterList<MapField>[,] big_buildings = new BetterList<MapField>[width/10, height/10];
-		for(int a = 0; a < width/10; a++) {
-			for(int b = 0; b < height/10; b++) {
+		BetterList<MapField>[,] big_buildings = new BetterList<MapField>[(width + 9)/10, (height + 9)/10];
+		for(int a = 0; a < (width + 9)/10; a++) {
+			for(int b = 0; b < (height + 9)/10; b++) {
 				big_buildings[a,b] = new BetterList<MapField>();
 			}
 		}
@@ -392,8 +392,8 @@ public class MapGenerator {
 		for (int a = 0; a < width/10; a++) {
 			for (int b = 0; b < height/10; b++) {
 				// Each 10x10 block holding three or more candidates turns one random candidate
-				// into an airport. Cells beyond the last full block in each axis are never
-				// collected, because width/10 rounds down.
+				// into an airport. A partial last block in each axis is collected but gets no
+				// airport, because width/10 rounds down.
 				if(big_buildings[a,b].size > 2) {
 					MapField one = big_buildings[a,b][Random.Range(0,big_buildings[a,b].size)];
 					one.type = FieldType.Airport;
@@ -672,9 +672,9 @@ public class MapGenerator {
 		}
 
 		// create special buildings
-		BetterList<MapField>[,] big_buildings = new BetterList<MapField>[width/10, height/10];
-		for(int a = 0; a < width/10; a++) {
-			for(int b = 0; b < height/10; b++) {
+		BetterList<MapField>[,] big_buildings = new BetterList<MapField>[(width + 9)/10, (height + 9)/10];
+		for(int a = 0; a < (width + 9)/10; a++) {
+			for(int b = 0; b < (height + 9)/10; b++) {
 				big_buildings[a,b] = new BetterList<MapField>();
 			}
 		}

@@ -199,8 +199,8 @@ public class MapObject : MeshControl {
 		m_flora.setMapObject (this);
 		
 		// Reset index.
-		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < (m_chunk_x + 1) * MapControl.instance.chunk_size; x++) {
-			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < (m_chunk_y + 1) * MapControl.instance.chunk_size; y++) {
+		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < Mathf.Min((m_chunk_x + 1) * MapControl.instance.chunk_size, MapControl.instance.width); x++) {
+			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < Mathf.Min((m_chunk_y + 1) * MapControl.instance.chunk_size, MapControl.instance.height); y++) {
 				MapField field = MapControl.instance.getField (x, y);
 				field.flora_vcn = 0;
 				field.flora_vid = 0;
@@ -218,6 +218,15 @@ public class MapObject : MeshControl {
 		// Reinitialize.
 		m_roads = (Instantiate (roads_chunk) as GameObject).GetComponent (typeof (Roads)) as Roads;
 		m_roads.setMapObject (this);
+		
+		// Reset index.
+		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < Mathf.Min((m_chunk_x + 1) * MapControl.instance.chunk_size, MapControl.instance.width); x++) {
+			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < Mathf.Min((m_chunk_y + 1) * MapControl.instance.chunk_size, MapControl.instance.height); y++) {
+				MapField field = MapControl.instance.getField (x, y);
+				field.roads_vcn = 0;
+				field.roads_vid = -1;
+			}
+		}
 	}
 	
 	// Start modifying the mesh of simple map tiles.
@@ -294,8 +303,8 @@ public class MapObject : MeshControl {
 		
 		// Sometimes fields need to be registered.
 		if (register_fields) {
-			for (int x = m_chunk_x * MapControl.instance.chunk_size; x < (m_chunk_x + 1) * MapControl.instance.chunk_size; x++) {
-				for (int y = m_chunk_y * MapControl.instance.chunk_size; y < (m_chunk_y + 1) * MapControl.instance.chunk_size; y++) {
+			for (int x = m_chunk_x * MapControl.instance.chunk_size; x < Mathf.Min((m_chunk_x + 1) * MapControl.instance.chunk_size, MapControl.instance.width); x++) {
+				for (int y = m_chunk_y * MapControl.instance.chunk_size; y < Mathf.Min((m_chunk_y + 1) * MapControl.instance.chunk_size, MapControl.instance.height); y++) {
 					MapField field = MapControl.instance.getField (x, y);
 					
 					if (field.isSea ())
@@ -338,8 +347,8 @@ public class MapObject : MeshControl {
 		
 		// Sometimes fields need to be registered.
 		if (register_fields) {
-			for (int x = m_chunk_x * MapControl.instance.chunk_size; x < (m_chunk_x + 1) * MapControl.instance.chunk_size; x++) {
-				for (int y = m_chunk_y * MapControl.instance.chunk_size; y < (m_chunk_y + 1) * MapControl.instance.chunk_size; y++) {
+			for (int x = m_chunk_x * MapControl.instance.chunk_size; x < Mathf.Min((m_chunk_x + 1) * MapControl.instance.chunk_size, MapControl.instance.width); x++) {
+				for (int y = m_chunk_y * MapControl.instance.chunk_size; y < Mathf.Min((m_chunk_y + 1) * MapControl.instance.chunk_size, MapControl.instance.height); y++) {
 					MapField field = MapControl.instance.getField (x, y);
 					
 					if (field.road && field.type < FieldType.Airport) {
@@ -376,8 +385,8 @@ public class MapObject : MeshControl {
 			return;
 		
 		// Flatten subdivided tiles first.
-		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < (m_chunk_x + 1) * MapControl.instance.chunk_size; x++) {
-			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < (m_chunk_y + 1) * MapControl.instance.chunk_size; y++) {
+		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < Mathf.Min((m_chunk_x + 1) * MapControl.instance.chunk_size, MapControl.instance.width); x++) {
+			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < Mathf.Min((m_chunk_y + 1) * MapControl.instance.chunk_size, MapControl.instance.height); y++) {
 				// Tiles of 18 vertices are the subdivided layout (6 center copies plus 2 per
 				// corner), so only they are flattened; plain 7-vertex tiles keep their normals.
 				MapField field = m_map.getField (x, y);
@@ -412,8 +421,8 @@ public class MapObject : MeshControl {
 		
 		// Then blend border vertex normals with the neighboring tiles.
 		MapField neigh1, neigh2;
-		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < (m_chunk_x + 1) * MapControl.instance.chunk_size; x++) {
-			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < (m_chunk_y + 1) * MapControl.instance.chunk_size; y++) {
+		for (int x = m_chunk_x * MapControl.instance.chunk_size; x < Mathf.Min((m_chunk_x + 1) * MapControl.instance.chunk_size, MapControl.instance.width); x++) {
+			for (int y = m_chunk_y * MapControl.instance.chunk_size; y < Mathf.Min((m_chunk_y + 1) * MapControl.instance.chunk_size, MapControl.instance.height); y++) {
 				MapField field = m_map.getField (x, y);
 				bool big = !simple && field.map_vcn == 18;
 				// A subdivided tile has two copies per corner, so 12 border vertices map onto 6
@@ -670,13 +679,13 @@ public class MapObject : MeshControl {
 		float tex_X = m_tex_off [i] / textures_per_row;
 		float tex_Y = m_tex_off [i + 1] / textures_per_row;
 		float tex_Z = 0f;
-		// The layout was fixed when the tile was added; in this method doubled can turn true on a
-		// 7-vertex tile and then write past its range.
+		// The layout was fixed when the tile was added, so only an 18-vertex tile takes the
+		// alternate side textures; a 7-vertex tile keeps to its 7 vertices.
 		bool doubled = (field.map_vcn == 18);
 		
 		bool[] alter_sides = new bool[6];
 		// Check if tile has different neighbors (must be 3d and change texture).
-		if (!simple && !field.isSea () && !field.isMountains () && tex_X != tex_Y) {
+		if (doubled && !simple && !field.isSea () && !field.isMountains () && tex_X != tex_Y) {
 			for (i = 0; i < 6; i++) {
 				MapField neigh = field.neighbors [i];
 				

@@ -100,6 +100,20 @@ public class EditorTests
         Input.SetMouseButton(0, false);
         TestWorld.Frames(1);
         Assert.Equal(-3f, field.height);
+
+        // A town beside a field lowered to the sea, in frames long enough to take it below the
+        // town's port elevation at once, keeps its name.
+        MapField shore = TestWorld.Field(f => Open(f) && f.height < 1f);
+        MapField town = shore.neighbors[0];
+        town.type = FieldType.Town;
+        MapControl.instance.updateObject(town, "Riverton");
+        EditorManager.setHoveredField(shore);
+        Input.SetMouseButton(0, true);
+        for (int i = 0; i < 10; i++) Engine.Step(0.1f);
+        Input.SetMouseButton(0, false);
+        TestWorld.Frames(1);
+        Assert.True(shore.isSea());
+        Assert.Equal("Riverton", town.getCityName());
     }
 
     [Fact]

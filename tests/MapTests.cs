@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -10,12 +11,35 @@ using Xunit;
 public class MapTests
 {
     /// <summary>The game scene with a generated map built by MapControl, as the lobby has it built.</summary>
-    static MapControl Build(int id)
+    static MapControl Build(int id, string data = null)
     {
         TestWorld.Offline();
-        MapControl.instance.initialize(DisplayManager.Screens.Null, id);
+        if (data != null) GameManager.instance.setSingleplayer();   // as the single player lobby starts a map of its data
+        MapControl.instance.initialize(DisplayManager.Screens.Null, id, data);
         TestWorld.Until(() => GameManager.getGameLogic().map != null, "the map");   // set on OnMapUpdated
         return MapControl.instance;
+    }
+
+    /// <summary>A map of plain land of any size, written as MapControl.Serialize writes a map.</summary>
+    static string Plain(int width, int height)
+    {
+        MemoryStream data = new MemoryStream();
+        BinaryWriter w = new BinaryWriter(data);
+        w.Write("hexmap");
+        w.Write(2);
+        w.Write("Plain");
+        w.Write("me");
+        w.Write(width);
+        w.Write(height);
+        for (int i = 0; i < width * height; i++)
+        {
+            w.Write(0.5f);   // height
+            w.Write((byte)0);   // grass
+            w.Write(-1);   // no owner
+            w.Write(false);   // no army
+        }
+        w.Write(false);   // no game state
+        return Convert.ToBase64String(Compression.Compress(data.ToArray()));
     }
 
     static string Terrain(MapControl map)
@@ -44,6 +68,40 @@ public class MapTests
 
         Assert.Equal(terrain, Terrain(Build(100042)));
         Assert.NotEqual(terrain, Terrain(Build(42)));   // the old generator
+
+        // Sizes that are no multiple of the chunk size, or of the generators' 10-field blocks,
+        // are built and generated to their last field.
+        map = Build(-1, Plain(45, 35));
+        Assert.Equal(45, map.width);
+        Assert.NotNull(map.getChunkByField(44, 34));
+        for (int seed = 0; seed < 10; seed++)
+        {
+            UnityEngine.Random.seed = seed;
+            Assert.Equal(45, MapGenerator.generate(45, 35).GetLength(0));
+            Assert.Equal(45, MapGenerator.generateOld(45, 35).GetLength(0));
+        }
+    }
+
+    [Fact]
+    public void RedrawnTilesAndRoadsKeepToTheirOwnVertices()
+    {
+        MapControl map = Build(42);
+        // A plain tile redrawn after its neighbour changed: no vertex of the chunk moves.
+        MapField tile = TestWorld.Field(f => f.map_vcn == 7 && !f.isSea() && f.type == FieldType.Grass
+            && Array.TrueForAll(f.neighbors, n => n.type == FieldType.Grass && !n.dummy && map.getChunkByField(n.map_x, n.map_y) == map.getChunkByField(f.map_x, f.map_y)));
+        MeshFilter mesh = map.getChunkByField(tile.map_x, tile.map_y).mesh_filter;
+        Vector3[] before = mesh.mesh.vertices;
+        tile.neighbors[0].type = FieldType.Sand;
+        map.updateField(tile.neighbors[0]);
+        map.endMod(true);
+        Assert.Equal(before, mesh.mesh.vertices);
+
+        // A road redrawn counts each of its segments once.
+        MapField road = TestWorld.Field(f => f.road && f.roads_vcn > 0);
+        int vertices = road.roads_vcn;
+        map.doUpdateRoads(road);
+        TestWorld.Frames(2);
+        Assert.Equal(vertices, road.roads_vcn);
     }
 
     [Fact]
