@@ -263,6 +263,11 @@ public class Chat : MonoBehaviour
 		} else {
 			m_entries.Insert(0, new ChatEntry(gameObject, sender, name, text));
 		}
+		// Entries beyond what the large chat shows are never shown again.
+		while (m_entries.Count > Screen.height / 21 - 4) {
+			m_entries[m_entries.Count - 1].destroy();
+			m_entries.RemoveAt(m_entries.Count - 1);
+		}
 		if (name.StartsWith("[ffff00]Skynet")) {
 			SoundTrack.instance.playMessage();
 		}

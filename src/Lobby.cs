@@ -171,6 +171,7 @@ public class Lobby : MonoBehaviour {
         // Only a slot that validates enables loading; otherwise the label shows why.
         m_occupied = MapControl.Validate(m_current_slot, out title, out author, multiplayer);
         if (m_occupied) {
+            file_picker_label.text = string.Empty;
             load_map.isEnabled = true;
         }
         else {

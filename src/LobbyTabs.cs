@@ -20,6 +20,7 @@ public class LobbyTabs : MonoBehaviour {
     private static LobbyTabs m_instance;
     private Color m_not_available;
     private bool m_can_full_singleplayer;
+    private string m_single_label;
 
     public static LobbyTabs instance {
         get { return m_instance; }
@@ -78,11 +79,12 @@ public class LobbyTabs : MonoBehaviour {
             if (!NetManager.canFullSingleplayer()) {
                 Vector3 single_pos = btn_single.transform.localPosition;
                 Vector3 challenge_pos = btn_challenge.transform.localPosition;
-                // Swaps the single player and challenge button positions; swapping again when
-                // availability returns is not done.
+                // Swaps the single player and challenge button positions; they swap back when
+                // availability returns.
                 btn_single.transform.localPosition = challenge_pos;
                 btn_challenge.transform.localPosition = single_pos;
 
+                m_single_label = btn_single_label.text;
                 btn_single_label.text = "More Maps";
                 btn_single.defaultColor = m_not_available;
                 btn_editor.defaultColor = m_not_available;
@@ -90,6 +92,10 @@ public class LobbyTabs : MonoBehaviour {
                 btn_editor.UpdateColor(btn_editor.isEnabled, true);
             }
             else {
+                Vector3 single_pos = btn_single.transform.localPosition;
+                btn_single.transform.localPosition = btn_challenge.transform.localPosition;
+                btn_challenge.transform.localPosition = single_pos;
+                btn_single_label.text = m_single_label;
                 btn_single.defaultColor = Color.white;
                 btn_editor.defaultColor = Color.white;
                 btn_single.UpdateColor(btn_single.isEnabled, true);

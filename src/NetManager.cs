@@ -157,7 +157,8 @@ public class NetManager : MonoBehaviour
 
         if (string.IsNullOrEmpty(www.error))
         {
-            version = System.Convert.ToInt32(www.text);
+            // A reply that is no number leaves version 0, which counts as incompatible below.
+            int.TryParse(www.text, out version);
         }
 
         // Any failure, a zero version or a newer server version all count as incompatible.

@@ -108,11 +108,12 @@ public class SavePanel : MonoBehaviour {
             }
         }
         else {
-            if (title.text == string.Empty) {
+            if (title != null && title.text == string.Empty) {
                 return;
             }
 
-            MapControl.instance.SaveToSlot(m_current_slot, title.text, author.text);
+            // Without title and author inputs the map's current title and author are used.
+            MapControl.instance.SaveToSlot(m_current_slot, title != null ? title.text : MapControl.instance.title, author != null ? author.text : MapControl.instance.author);
         }
 
         // The label is refreshed before the panel closes so it is current the next time it opens.

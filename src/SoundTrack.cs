@@ -175,9 +175,10 @@ public class SoundTrack : MonoBehaviour {
 				}
 			}
 			
-			// Any source that has stopped is removed. If it was the current one, the channel is
-			// left with no current source and no transition.
-			if (channel[i] != null && !channel[i].isPlaying)
+			// Any source that has stopped is removed, but for the current one waiting in the queue.
+			// If it was the current one, the channel is left with no current source and no
+			// transition.
+			if (channel[i] != null && !channel[i].isPlaying && !(channel[i] == current && trCopy == SoundTransition.Queue))
 			{
 				if (channel[i] == current)
 				{
@@ -205,14 +206,14 @@ public class SoundTrack : MonoBehaviour {
 	/// <returns>The sound.</returns>
 	AudioSource playSound(AudioClip clip, float volume)
 	{
-		// Each call adds a new AudioSource component. The channel loop never cleans these up, so
-		// they stay on the object.
+		// Each call adds a new AudioSource component, removed once its clip has played.
 		if (clip != null && volume > 0.01f)
 		{
 			AudioSource src = gameObject.AddComponent<AudioSource>();
 			src.volume = 1;
 			// PlayOneShot applies the per-call volume, so the source itself stays at full volume.
 			src.PlayOneShot(clip, volume);
+			Destroy(src, clip.length);
 			return src;
 		}
 		return null;

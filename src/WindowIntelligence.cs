@@ -243,7 +243,7 @@ public class WindowIntelligence : MonoBehaviour {
     /// </summary>
     string getFieldShortcut(MapField field) {
         float x = (float)field.map_x / (float)MapControl.instance.width * 4.0f;
-        float y = (float)(MapControl.instance.width - field.map_y) / (float)MapControl.instance.height * 4.0f;
+        float y = (float)(MapControl.instance.height - field.map_y) / (float)MapControl.instance.height * 4.0f;
 
         return m_shortcuts[Mathf.Clamp((int)y, 0, 3), Mathf.Clamp((int)x, 0, 3)];
     }

@@ -63,6 +63,9 @@ public class WindowIntelligenceTooltip : MonoBehaviour {
 					Color lColor = GameSetup.PARTY_COLORS[lHighDetectedField.ownedByParty];
 					lColor.a = 0.9f;
                     background.color = lColor;
+					if ( flag != null ) {
+						flag.gameObject.SetActive( true );
+					}
 				} else {
 					if ( flag != null ) {
 						flag.gameObject.SetActive( false );
@@ -121,7 +124,7 @@ public class WindowIntelligenceTooltip : MonoBehaviour {
 		// Splits the map into a 4x4 grid; lx and ly are clamped to 0..3 before indexing the
 		// shortcut table.
 		float lx = (float)field.map_x / (float)MapControl.instance.width * 4.0f;
-		float ly = ((float)MapControl.instance.width - (float)field.map_y) / (float)MapControl.instance.height * 4.0f;
+		float ly = ((float)MapControl.instance.height - (float)field.map_y) / (float)MapControl.instance.height * 4.0f;
 		
 		return m_shortcuts[Mathf.Clamp((int)ly, 0, 3), Mathf.Clamp((int)lx, 0, 3)];	
 	}

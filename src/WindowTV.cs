@@ -281,6 +281,8 @@ public class WindowTV : MonoBehaviour {
 		// illustrations are set; other_party must then be a valid colour index.
 		if ( m_current_news.illustration_1 != null && m_current_news.illustration_2 != null ) {
 			small_layer_1.color = GameSetup.PARTY_COLORS[m_current_news.other_party];
+		} else {
+			small_layer_1.color = Color.white;
 		}
 		
 		small_screen.SetActive( true );
@@ -306,6 +308,8 @@ public class WindowTV : MonoBehaviour {
 		
 		if ( m_current_news.illustration_1 != null && m_current_news.illustration_2 != null ) {
 			big_layer_1.color = GameSetup.PARTY_COLORS[m_current_news.other_party];
+		} else {
+			big_layer_1.color = Color.white;
 		}
 		
 		big_screen.SetActive( true );

@@ -316,6 +316,15 @@ public class EditorTests
         Assert.Equal(MapControl.instance.getMapData(), PlayerPrefs.GetString("map_slot_2"));
         Assert.True(MapControl.Validate(2, out title, out author, false));
         Assert.Equal("Islands", title);
+
+        // Out of buffer mode, a panel with no title input saves the map and closes.
+        TestWorld.Click("btn_save_map");
+        SavePanel panel = TestWorld.Find("save_panel").GetComponent<SavePanel>();
+        panel.saveDataBuffer = false;
+        TestWorld.Click("btn_save_slot_next");
+        TestWorld.Click("btn_save");
+        Assert.True(MapControl.Validate(3, out title, out author, false));
+        Assert.False(panel.gameObject.activeSelf);
     }
 
     [Fact]

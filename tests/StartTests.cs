@@ -40,6 +40,12 @@ public class StartTests
     {
         TestWorld.Fresh();
         TestWorld.Load("intro");
+        // The menu music queued behind the intro's plays.
+        AudioClip menu = SoundTrack.instance.menu;
+        TestWorld.Until(() => System.Array.Exists(SoundTrack.instance.GetComponents<AudioSource>(), s => s.clip == menu), "the menu music");
+        AudioSource queued = System.Array.Find(SoundTrack.instance.GetComponents<AudioSource>(), s => s.clip == menu);
+        TestWorld.Frames(2);
+        Assert.True(queued != null && queued.isPlaying);
         TestWorld.Until(() => Application.loadedLevelName != "intro", "the end of the intro");
         Assert.Equal("game", Application.loadedLevelName);
     }

@@ -13,6 +13,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
+        internal static readonly List<KeyValuePair<Object, float>> timedDestroy = new List<KeyValuePair<Object, float>>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<MonoBehaviour> heldAwakes = new List<MonoBehaviour>();
@@ -52,6 +53,8 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 if (mb.started && Live(mb)) Message(mb, "LateUpdate");
+            foreach (KeyValuePair<Object, float> d in timedDestroy.ToArray())
+                if (d.Value <= Time.time && timedDestroy.Remove(d)) pendingDestroy.Add(d.Key);
             while (pendingDestroy.Count > 0)
             {
                 Object[] list = pendingDestroy.ToArray();
@@ -71,7 +74,7 @@ namespace UnityEngine
                 go.destroyed = true;
                 foreach (Component c in go.components) c.destroyed = true;
             }
-            objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); invokes.Clear(); coroutines.Clear(); heldAwakes.Clear();
+            objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); timedDestroy.Clear(); invokes.Clear(); coroutines.Clear(); heldAwakes.Clear();
             building = false;
             frame = 0;
             Time.time = Time.deltaTime = 0;

@@ -26,6 +26,8 @@ namespace UnityEngine
 
         /// <summary>Deferred to the end of the frame.</summary>
         public static void Destroy(Object obj) { if (!IsNull(obj)) Engine.pendingDestroy.Add(obj); }
+        /// <summary>Deferred t seconds, then to the end of that frame.</summary>
+        public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.timedDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
 
         public static void DontDestroyOnLoad(Object obj)
         {
