@@ -42,8 +42,8 @@ public class StartTests
         TestWorld.Load("intro");
         // The menu music queued behind the intro's plays.
         AudioClip menu = SoundTrack.instance.menu;
-        TestWorld.Until(() => System.Array.Exists(SoundTrack.instance.GetComponents<AudioSource>(), s => s.clip == menu), "the menu music");
-        AudioSource queued = System.Array.Find(SoundTrack.instance.GetComponents<AudioSource>(), s => s.clip == menu);
+        AudioSource queued = null;
+        TestWorld.Until(() => (queued = System.Array.Find(SoundTrack.instance.GetComponents<AudioSource>(), s => s.clip == menu)) != null, "the menu music");
         TestWorld.Frames(2);
         Assert.True(queued != null && queued.isPlaying);
         TestWorld.Until(() => Application.loadedLevelName != "intro", "the end of the intro");
