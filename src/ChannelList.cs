@@ -114,22 +114,22 @@ public class ChannelList : MonoBehaviour
 
         if (m_elements.Count < 6)
         {
-            int free = 0;
+            int channel_index = 0;
 
-            while ( m_elements.Count < 6 && free < AllActiveChannels.Count)
+            while ( m_elements.Count < 6 && channel_index < AllActiveChannels.Count)
             {
-                ChannelEntry ce = AllActiveChannels[free];
+                ChannelEntry ce = AllActiveChannels[channel_index];
 
                 // Channel 0 is the lobby and is never listed.
                 if (ce.id == 0)
                 {
-                    free++;
+                    channel_index++;
                     continue;
                 }
 
                 if (elementExists(ce.id))
                 {
-                    free++;
+                    channel_index++;
                     continue;
                 }
 
@@ -139,7 +139,7 @@ public class ChannelList : MonoBehaviour
 
                 if (el == null)
                 {
-                    free++;
+                    channel_index++;
                     continue;
                 }
 
@@ -153,7 +153,7 @@ public class ChannelList : MonoBehaviour
                 writer.Write(el.channel_id);
                 TNManager.client.EndSend();
 
-                free++;
+                channel_index++;
             }
         }
 

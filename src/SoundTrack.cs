@@ -159,9 +159,9 @@ public class SoundTrack : MonoBehaviour {
 						{
 							// Records the longest time left among the sources still playing. The
 							// current source is delayed by that much so it starts after them.
-							float tmp = channel[i].clip.length - channel[i].time;
-							if (tmp > queueLength)
-								queueLength = tmp;
+							float time_left = channel[i].clip.length - channel[i].time;
+							if (time_left > queueLength)
+								queueLength = time_left;
 							// Turning loop off lets the old track end on its own so that the queue
 							// can move on.
 							channel[i].loop = false;

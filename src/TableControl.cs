@@ -194,7 +194,7 @@ public class TableControl : MonoBehaviour {
 		if (!GameManager.instance.isSingleplayer()) room_id.text += "Room " + TNManager.channelID.ToString();
 		room_id.text += " " + MapControl.instance.getCurrentMapInfo();
 
-		bool have_free_seats = true;
+		bool table_full = true;
 		bool all_parties_ready = true;
 		int players = 0;
 		mReadyPlayers = 0;
@@ -274,16 +274,16 @@ public class TableControl : MonoBehaviour {
 			{
 				selectors[i].button_label.text = "Select";
 				selectors[i].setReserved(false);
-				// The name is misleading: it is set to false when any seat is empty, so the game
-				// starts either with a full table or with everyone seated ready.
-				have_free_seats = false;
+				// Any empty seat means the table is not full, so the game starts either with a
+				// full table or with everyone seated ready.
+				table_full = false;
 			}
 		}
 
 		// Online needs at least two ready players and at least two seated. Single player needs
 		// just the local player.
 		if ((mReadyPlayers >= 2 && players > 1) || (GameManager.instance.isSingleplayer()  && players > 0))
-			if (have_free_seats || all_parties_ready)
+			if (table_full || all_parties_ready)
 		{
 			// See what seat is assigned to this client
 			m_local_player_seat = -1;
