@@ -9,8 +9,8 @@ public class WindowInfo : MonoBehaviour {
 
     public Color green;
     public Color red;
-    int m_mp;
-    int m_mmp;
+    int m_power;
+    int m_capacity;
     float m_update_time;
     Color m_background_orig_color;
 
@@ -32,20 +32,18 @@ public class WindowInfo : MonoBehaviour {
             m_update_time -= Time.deltaTime;
             if (m_update_time <= 0.0f) {
                 m_update_time = 1.0f;
-                m_mp = GameManager.getGameLogic().GetPartyTotalPower(local_player_seat);
-                m_mmp = GameManager.getGameLogic().GetPartyCapacity(local_player_seat);
+                m_power = GameManager.getGameLogic().GetPartyTotalPower(local_player_seat);
+                m_capacity = GameManager.getGameLogic().GetPartyCapacity(local_player_seat);
             }
 
             int ap = GameManager.getOrdersLeft();
 
-            int turn_id = GameManager.turnID;
-
-            string turn = "" + turn_id;
+            string turn = "" + GameManager.turnID;
 
             text.text =
                 "Map: [ffff00]" + MapControl.instance.getCurrentMapInfo() + "[-]" +
                 " Turn: [ffff00]" + turn + "\n[-]" +
-                "Capacity: "+(m_mp >= m_mmp ? "[ff0000]": "[ffff00]") + m_mp + "[-]/[ffff00]" + m_mmp + "[-]";
+                "Capacity: "+(m_power >= m_capacity ? "[ff0000]": "[ffff00]") + m_power + "[-]/[ffff00]" + m_capacity + "[-]";
 
             text.text += " AP: " + (ap <= 0 ? "[ff0000]" : "[ffff00]") + ap;
 
