@@ -37,8 +37,7 @@ public class FlagChoice : MonoBehaviour {
                 flag.transform.localScale = new Vector3(1f, 1f, 1f);
 
                 flag.flag.atlas = flag_atlas;
-                string name = flag_atlas.spriteList[index].name;
-                flag.flag.spriteName = name;
+                flag.flag.spriteName = flag_atlas.spriteList[index].name;
             }
         }
     }

@@ -106,7 +106,7 @@ public class Lobby : MonoBehaviour {
         // Joins channel 0 as the lobby channel; OnNetworkJoinChannel ignores a successful join
         // there.
         if (TNManager.isConnected && !TNManager.isInChannel) {
-            TNManager.JoinChannel(0, (string)null, GameSetup.VERSION_INT);
+            TNManager.JoinChannel(0, null, GameSetup.VERSION_INT);
         }
 
         mMapData = null;
@@ -253,7 +253,7 @@ public class Lobby : MonoBehaviour {
     void NewRoom() {
         GameManager.easy = false;
         // Rooms hold up to 6 players; easy mode is always off online.
-        TNManager.CreateChannel(null, false, 6, null, GameSetup.VERSION_INT);
+        TNManager.CreateChannel(null, false, GameSetup.MAX_PARTIES_COUNT, null, GameSetup.VERSION_INT);
     }
 
     public void startSkirmish(int set_map_id, string data = null, bool check_save = true) {
@@ -368,6 +368,6 @@ public class Lobby : MonoBehaviour {
 
     void joinRandom() {
         GameManager.easy = false;
-        TNManager.JoinRandomChannel(null, false, 6, null, GameSetup.VERSION_INT);
+        TNManager.JoinRandomChannel(null, false, GameSetup.MAX_PARTIES_COUNT, null, GameSetup.VERSION_INT);
     }
 }

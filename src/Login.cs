@@ -95,7 +95,7 @@ public class Login : MonoBehaviour
         if (login_saved && mUserName != "")
         {
             mLoginWithCode = true;
-            inputUsername.text = mUserName.ToString();
+            inputUsername.text = mUserName;
             inputPassword.text = "*****";
             saveSession.isChecked = true;
         }
@@ -118,7 +118,7 @@ public class Login : MonoBehaviour
                 Vector3 bs = errorBackground.transform.localScale;
                 Vector2 ts = errorText.relativeSize;
                 // The background height follows the text height plus a 48 margin.
-                errorBackground.transform.localScale = new Vector3(bs.x, ((float)ts.y) * errorText.transform.localScale.y + 48, 0);
+                errorBackground.transform.localScale = new Vector3(bs.x, ts.y * errorText.transform.localScale.y + 48, 0);
                 NetManager.last_error = null;
             }
         }
@@ -160,7 +160,7 @@ public class Login : MonoBehaviour
             Vector3 bs = background.transform.localScale;
             Vector2 ts = news.relativeSize;
             // Background height follows the news text plus a 130 margin.
-            background.transform.localScale = new Vector3(bs.x, ((float)ts.y) * news.transform.localScale.y + 130, 0);
+            background.transform.localScale = new Vector3(bs.x, ts.y * news.transform.localScale.y + 130, 0);
         }
     }
 

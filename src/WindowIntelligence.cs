@@ -151,7 +151,7 @@ public class WindowIntelligence : MonoBehaviour {
                 else if (field.isMountains()) {
                     desc += "Mountains\n";
                 }
-                else if (field.road && (byte)field.type < (byte)FieldType.Airport) {
+                else if (field.road && field.type < FieldType.Airport) {
                     if (field.condition <= 0)
                         desc += "Dirt ";
                     desc += "Road\n";
