@@ -63,7 +63,7 @@ public class EditorManager : MonoBehaviour
 
 	private static EditorManager m_instance;
 
-	private bool m_camera_centerd;
+	private bool m_camera_centered;
 
 	private bool m_map_loaded;
 
@@ -98,15 +98,15 @@ public class EditorManager : MonoBehaviour
 
 	public object GetRemainingCapitalsCount()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < GameSetup.MAX_PARTIES_COUNT; i++)
 		{
 			if (this.mCapitals[i] == null)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public EditorManager.Tools getTool()
@@ -143,14 +143,14 @@ public class EditorManager : MonoBehaviour
 
 	private void Update()
 	{
-		if (!this.m_camera_centerd)
+		if (!this.m_camera_centered)
 		{
 			Cameraman.instance.center();
-			this.m_camera_centerd = true;
+			this.m_camera_centered = true;
 		}
 		if (EditorManager.m_over != null)
 		{
-			this.m_cursor.transform.position = new Vector3((float)EditorManager.m_over.x, EditorManager.m_over.getAbsHeight(), (float)EditorManager.m_over.y);
+			this.m_cursor.transform.position = new Vector3(EditorManager.m_over.x, EditorManager.m_over.getAbsHeight(), EditorManager.m_over.y);
 			if (this.m_cursor_hidden)
 			{
 				this.showCursor();
@@ -161,10 +161,10 @@ public class EditorManager : MonoBehaviour
 
 	public void updateMap()
 	{
-		bool flag;
-		Vector2 vector = Lobby.getEditorMapSize(out flag);
-		MapControl.instance.width = (int)vector.x;
-		MapControl.instance.height = (int)vector.y;
+		bool equal;
+		Vector2 size = Lobby.getEditorMapSize(out equal);
+		MapControl.instance.width = (int)size.x;
+		MapControl.instance.height = (int)size.y;
 		if (Lobby.getData() != null)
 		{
 			MapControl.instance.initialize(DisplayManager.Screens.Null, -1, Lobby.getData());
@@ -187,7 +187,7 @@ public class EditorManager : MonoBehaviour
 				{
 					if (field.ownedByParty >= 0)
 					{
-						this.mCapitals[(int)field.ownedByParty] = field;
+						this.mCapitals[field.ownedByParty] = field;
 					}
 					else
 					{
@@ -448,15 +448,15 @@ public class EditorManager : MonoBehaviour
 				// higher.
 				for (int i = 0; i < 6; i++)
 				{
-					MapField mapField = EditorManager.m_over.neighbors[i];
-					if (mapField.type >= FieldType.Town)
+					MapField neighbor = EditorManager.m_over.neighbors[i];
+					if (neighbor.type >= FieldType.Town)
 					{
 						this.m_no_way = true;
 						return;
 					}
 					for (int j = 0; j < 6; j++)
 					{
-						if (mapField.neighbors[j] != EditorManager.m_over && mapField.neighbors[j].type >= FieldType.Town)
+						if (neighbor.neighbors[j] != EditorManager.m_over && neighbor.neighbors[j].type >= FieldType.Town)
 						{
 							this.m_no_way = true;
 							return;
@@ -569,11 +569,11 @@ public class EditorManager : MonoBehaviour
 		{
 			for (int i = 0; i < 6; i++)
 			{
-				MapField mapField = field.neighbors[i];
-				if (mapField.type >= FieldType.Town && mapField.harbour == null)
+				MapField neighbor = field.neighbors[i];
+				if (neighbor.type >= FieldType.Town && neighbor.harbour == null)
 				{
-					this.RemoveTarget(mapField);
-					this.setObject(mapField, false, mapField.getCityName(), true);
+					this.RemoveTarget(neighbor);
+					this.setObject(neighbor, false, neighbor.getCityName(), true);
 				}
 			}
 		}
@@ -617,36 +617,36 @@ public class EditorManager : MonoBehaviour
 		// not survive under water.
 		this.RemoveTarget(field);
 		field.type = FieldType.Grass;
-		float num = this.getInterpolatedHeight(field);
+		float height = this.getInterpolatedHeight(field);
 		// Sea height is capped at -0.1 and then lowered by a further 0.1 to 0.25, so a new sea
 		// field always ends below -0.2.
-		if (num > -0.1f)
+		if (height > -0.1f)
 		{
-			num = -0.1f;
+			height = -0.1f;
 		}
-		num -= UnityEngine.Random.Range(0.1f, 0.25f);
-		this.elevationSet(field, num, false, false);
+		height -= UnityEngine.Random.Range(0.1f, 0.25f);
+		this.elevationSet(field, height, false, false);
 		for (int i = 0; i < 6; i++)
 		{
-			MapField mapField = field.neighbors[i];
-			if (!mapField.isSea())
+			MapField neighbor = field.neighbors[i];
+			if (!neighbor.isSea())
 			{
 				// Coastal towns without a harbour are rebuilt under their current name; sea
 				// neighbors are only smoothed toward the average and capped at -0.1.
-				if (mapField.type >= FieldType.Town && mapField.harbour == null)
+				if (neighbor.type >= FieldType.Town && neighbor.harbour == null)
 				{
-					this.RemoveTarget(mapField);
-					this.setObject(mapField, false, mapField.getCityName(), true);
+					this.RemoveTarget(neighbor);
+					this.setObject(neighbor, false, neighbor.getCityName(), true);
 				}
 			}
 			else
 			{
-				float num2 = this.getInterpolatedHeight(mapField);
-				if (num2 > -0.1f)
+				float neighbor_height = this.getInterpolatedHeight(neighbor);
+				if (neighbor_height > -0.1f)
 				{
-					num2 = -0.1f;
+					neighbor_height = -0.1f;
 				}
-				this.elevationSet(mapField, num2, false, false);
+				this.elevationSet(neighbor, neighbor_height, false, false);
 			}
 		}
 		if (main)
@@ -665,39 +665,39 @@ public class EditorManager : MonoBehaviour
 		{
 			field.type = FieldType.Grass;
 		}
-		float num = this.getInterpolatedHeight(field);
-		if (num < GameSetup.ELEVATION_MOUNTAIN)
+		float height = this.getInterpolatedHeight(field);
+		if (height < GameSetup.ELEVATION_MOUNTAIN)
 		{
-			num = GameSetup.ELEVATION_MOUNTAIN;
+			height = GameSetup.ELEVATION_MOUNTAIN;
 		}
 		// Below 2.5 the peak is pushed up by 0.1 to 1, otherwise pulled down by the same amount,
 		// which keeps repeated strokes near that height.
-		if ((double)num < 2.5)
+		if (height < 2.5f)
 		{
-			num += UnityEngine.Random.Range(0.1f, 1f);
+			height += UnityEngine.Random.Range(0.1f, 1f);
 		}
 		else
 		{
-			num -= UnityEngine.Random.Range(0.1f, 1f);
+			height -= UnityEngine.Random.Range(0.1f, 1f);
 		}
-		this.elevationSet(field, num, false, false);
+		this.elevationSet(field, height, false, false);
 		for (int i = 0; i < 6; i++)
 		{
-			MapField mapField = field.neighbors[i];
-			if (!mapField.dummy && !mapField.isMountains())
+			MapField neighbor = field.neighbors[i];
+			if (!neighbor.dummy && !neighbor.isMountains())
 			{
-				if (mapField.type >= FieldType.Town)
+				if (neighbor.type >= FieldType.Town)
 				{
-					mapField.type = FieldType.Grass;
-					mapField.destroyObject();
-					this.updateField(mapField, true, false, false, false, true);
+					neighbor.type = FieldType.Grass;
+					neighbor.destroyObject();
+					this.updateField(neighbor, true, false, false, false, true);
 				}
-				float num2 = this.getInterpolatedHeight(mapField);
-				if (mapField.isSea() && num2 > -0.1f)
+				float neighbor_height = this.getInterpolatedHeight(neighbor);
+				if (neighbor.isSea() && neighbor_height > -0.1f)
 				{
-					num2 = -0.1f;
+					neighbor_height = -0.1f;
 				}
-				this.elevationSet(mapField, num2, false, false);
+				this.elevationSet(neighbor, neighbor_height, false, false);
 			}
 		}
 		MapControl.instance.endMod(true);
@@ -713,50 +713,50 @@ public class EditorManager : MonoBehaviour
 		{
 			field.type = FieldType.Grass;
 		}
-		float num = this.getInterpolatedHeight(field);
-		num += UnityEngine.Random.Range(-0.5f, 0.5f);
+		float height = this.getInterpolatedHeight(field);
+		height += UnityEngine.Random.Range(-0.5f, 0.5f);
 		// Lowland height is kept in the band from 0.1 up to just under the mountain elevation,
 		// after a random offset of plus or minus 0.5.
-		if (num >= GameSetup.ELEVATION_MOUNTAIN - 0.1f)
+		if (height >= GameSetup.ELEVATION_MOUNTAIN - 0.1f)
 		{
-			num = GameSetup.ELEVATION_MOUNTAIN - 0.2f;
+			height = GameSetup.ELEVATION_MOUNTAIN - 0.2f;
 		}
-		else if (num < 0.1f)
+		else if (height < 0.1f)
 		{
-			num = 0.1f;
+			height = 0.1f;
 		}
-		this.elevationSet(field, num, false, false);
+		this.elevationSet(field, height, false, false);
 		for (int i = 0; i < 6; i++)
 		{
-			MapField mapField = field.neighbors[i];
-			if (!mapField.dummy && !mapField.isMountains())
+			MapField neighbor = field.neighbors[i];
+			if (!neighbor.dummy && !neighbor.isMountains())
 			{
 				// Only plain towns are refreshed here, with change false, so they keep their type
 				// and name while the ground around them shifts.
-				if (mapField.type == FieldType.Town)
+				if (neighbor.type == FieldType.Town)
 				{
-					this.setObject(mapField, false, mapField.getCityName(), false);
+					this.setObject(neighbor, false, neighbor.getCityName(), false);
 				}
-				float num2 = this.getInterpolatedHeight(mapField);
-				if (mapField.isSea() && num2 > -0.1f)
+				float neighbor_height = this.getInterpolatedHeight(neighbor);
+				if (neighbor.isSea() && neighbor_height > -0.1f)
 				{
-					num2 = -0.1f;
+					neighbor_height = -0.1f;
 				}
 				// Sea neighbors are held between -0.5 and -0.1 so a lowland stroke never deepens
 				// or dries the coast.
-				if (mapField.isSea() && num2 < -0.5f)
+				if (neighbor.isSea() && neighbor_height < -0.5f)
 				{
-					num2 = -0.5f;
+					neighbor_height = -0.5f;
 				}
-				if (!mapField.isSea() && num2 < 0.1f)
+				if (!neighbor.isSea() && neighbor_height < 0.1f)
 				{
-					num2 = 0.1f;
+					neighbor_height = 0.1f;
 				}
-				if (!mapField.isMountains() && num2 >= GameSetup.ELEVATION_MOUNTAIN)
+				if (!neighbor.isMountains() && neighbor_height >= GameSetup.ELEVATION_MOUNTAIN)
 				{
-					num2 = GameSetup.ELEVATION_MOUNTAIN - 0.2f;
+					neighbor_height = GameSetup.ELEVATION_MOUNTAIN - 0.2f;
 				}
-				this.elevationSet(mapField, num2, false, false);
+				this.elevationSet(neighbor, neighbor_height, false, false);
 			}
 		}
 		MapControl.instance.endMod(true);
@@ -768,8 +768,7 @@ public class EditorManager : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = this.setLand(field, FieldType.Sand, false);
-		MapControl.instance.endMod(flag);
+		MapControl.instance.endMod(this.setLand(field, FieldType.Sand, false));
 	}
 
 	private void setGrass(MapField field)
@@ -778,8 +777,7 @@ public class EditorManager : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = this.setLand(field, FieldType.Grass, false);
-		MapControl.instance.endMod(flag);
+		MapControl.instance.endMod(this.setLand(field, FieldType.Grass, false));
 	}
 
 	private void setField(MapField field)
@@ -788,8 +786,7 @@ public class EditorManager : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = this.setLand(field, FieldType.Field, false);
-		MapControl.instance.endMod(flag);
+		MapControl.instance.endMod(this.setLand(field, FieldType.Field, false));
 	}
 
 	private void setForest(MapField field)
@@ -802,8 +799,7 @@ public class EditorManager : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = this.setLand(field, FieldType.Forest, false);
-		MapControl.instance.endMod(flag);
+		MapControl.instance.endMod(this.setLand(field, FieldType.Forest, false));
 	}
 
 	private void setSnow(MapField field)
@@ -812,8 +808,7 @@ public class EditorManager : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = this.setLand(field, FieldType.Snow, false);
-		MapControl.instance.endMod(flag);
+		MapControl.instance.endMod(this.setLand(field, FieldType.Snow, false));
 	}
 
 	private void setObject(MapField field, bool main = true, string name = null, bool change = true)
@@ -830,7 +825,7 @@ public class EditorManager : MonoBehaviour
 		{
 			// Type only advances when the field is Town or lower, random naming is on, or the
 			// typed name matches the current one; otherwise only the name is updated below.
-			if (field.type <= FieldType.Town || this.random_name.isChecked || !(field.getCityName() != this.new_name.text))
+			if (field.type <= FieldType.Town || this.random_name.isChecked || field.getCityName() == this.new_name.text)
 			{
 				// Inland towns cycle Town, City, Factory, Airport and back to Town; a port town is
 				// always reset to Town at port elevation.
@@ -890,23 +885,22 @@ public class EditorManager : MonoBehaviour
 		field.road = set;
 		// Roads are rebuilt per chunk, so the chunk of the field and of each passable neighbor is
 		// marked before the single updateRoads call.
-		int num = field.map_x / MapControl.instance.chunk_size;
-		int num2 = field.map_y / MapControl.instance.chunk_size;
-		MapControl.instance.doUpdateRoads(num, num2);
+		int chunk_x = field.map_x / MapControl.instance.chunk_size;
+		int chunk_y = field.map_y / MapControl.instance.chunk_size;
+		MapControl.instance.doUpdateRoads(chunk_x, chunk_y);
 		for (int i = 0; i < 6; i++)
 		{
-			MapField mapField = field.neighbors[i];
-			if (!mapField.isSea() && !mapField.isMountains())
+			MapField neighbor = field.neighbors[i];
+			if (!neighbor.isSea() && !neighbor.isMountains())
 			{
-				num = mapField.map_x / MapControl.instance.chunk_size;
-				num2 = mapField.map_y / MapControl.instance.chunk_size;
-				MapControl.instance.doUpdateRoads(num, num2);
+				chunk_x = neighbor.map_x / MapControl.instance.chunk_size;
+				chunk_y = neighbor.map_y / MapControl.instance.chunk_size;
+				MapControl.instance.doUpdateRoads(chunk_x, chunk_y);
 			}
 		}
 		MapControl.instance.updateRoads();
 		// A road cannot sit on forest, so the field is turned into grass; any other type is kept.
-		bool flag = this.setLand(field, (field.type != FieldType.Forest) ? field.type : FieldType.Grass, false);
-		MapControl.instance.endMod(flag);
+		MapControl.instance.endMod(this.setLand(field, (field.type != FieldType.Forest) ? field.type : FieldType.Grass, false));
 	}
 
 	private void removeObject(MapField field)
@@ -929,16 +923,16 @@ public class EditorManager : MonoBehaviour
 			// The cleared field takes the terrain of a random neighbor and keeps a road only when
 			// at least two neighbors have roads, so road lines through it stay joined.
 			this.setLand(field, field.neighbors[UnityEngine.Random.Range(0, 6)].type, true);
-			int num = 0;
+			int road_neighbors = 0;
 			for (int i = 0; i < 6; i++)
 			{
-				MapField mapField = field.neighbors[i];
-				if (mapField.road)
+				MapField neighbor = field.neighbors[i];
+				if (neighbor.road)
 				{
-					num++;
+					road_neighbors++;
 				}
 			}
-			this.setRoad(field, num >= 2);
+			this.setRoad(field, road_neighbors >= 2);
 		}
 		else if (field.road)
 		{
@@ -977,19 +971,19 @@ public class EditorManager : MonoBehaviour
 			field.hasFlag = false;
 			if (field.ownedByParty >= 0)
 			{
-				this.mCapitals[(int)field.ownedByParty] = null;
-				bool flag = false;
+				this.mCapitals[field.ownedByParty] = null;
+				bool owner_next_door = false;
 				// Ownership is kept when a neighbor belongs to the same nation, so removing a
 				// capital inside a nation's land does not punch a hole in its borders.
 				for (int i = 0; i < 6; i++)
 				{
 					if (field.neighbors[i].ownedByParty == field.ownedByParty)
 					{
-						flag = true;
+						owner_next_door = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!owner_next_door)
 				{
 					field.ownedByParty = -1;
 					MapControl.instance.doUpdateBorders();
@@ -1011,7 +1005,7 @@ public class EditorManager : MonoBehaviour
 		}
 		// Painting another nation over a capital drops the flag, so mCapitals never points at a
 		// field owned by someone else.
-		if (field.hasFlag && (int)field.ownedByParty != this.mSelectedNation)
+		if (field.hasFlag && field.ownedByParty != this.mSelectedNation)
 		{
 			this.RemoveTarget(field);
 		}
@@ -1033,7 +1027,7 @@ public class EditorManager : MonoBehaviour
 		// 75 becomes 0.75.
 		int manpower = Convert.ToInt32(this.army_tool.men.text);
 		int tankpower = Convert.ToInt32(this.army_tool.tanks.text);
-		float morale = (float)Convert.ToInt32(this.army_tool.morale.text) / 100f;
+		float morale = Convert.ToInt32(this.army_tool.morale.text) / 100f;
 		// Zero men and zero tanks, or the remove box, deletes any army on the field instead of
 		// creating an empty one.
 		if ((manpower < 1 && tankpower < 1) || this.army_tool.remove.isChecked)
@@ -1096,31 +1090,31 @@ public class EditorManager : MonoBehaviour
 			{
 				for (int i = 0; i < 6; i++)
 				{
-					MapField mapField = field.neighbors[i];
-					if (!mapField.isSea())
+					MapField neighbor = field.neighbors[i];
+					if (!neighbor.isSea())
 					{
-						this.elevationSet(mapField, field.height, false, false);
+						this.elevationSet(neighbor, field.height, false, false);
 					}
 				}
 			}
 			else
 			{
-				bool flag = false;
+				bool town_relevelled = false;
 				for (int j = 0; j < 6; j++)
 				{
-					MapField mapField2 = field.neighbors[j];
-					if (mapField2.height != field.height && !mapField2.isSea())
+					MapField neighbor = field.neighbors[j];
+					if (neighbor.height != field.height && !neighbor.isSea())
 					{
-						if (mapField2.type >= FieldType.Town)
+						if (neighbor.type >= FieldType.Town)
 						{
-							this.elevationSet(mapField2, field.height, true, false);
-							flag = true;
+							this.elevationSet(neighbor, field.height, true, false);
+							town_relevelled = true;
 						}
 					}
 				}
 				// When a neighbor town was relevelled, its own update has already refreshed this
 				// field as a neighbor, so the rest is skipped.
-				if (flag)
+				if (town_relevelled)
 				{
 					return;
 				}
@@ -1139,12 +1133,12 @@ public class EditorManager : MonoBehaviour
 				field.label.transform.position = position;
 			}
 		}
-		int num = field.map_x / MapControl.instance.chunk_size;
-		int num2 = field.map_y / MapControl.instance.chunk_size;
-		MapControl.instance.doUpdateFlora(num, num2);
+		int chunk_x = field.map_x / MapControl.instance.chunk_size;
+		int chunk_y = field.map_y / MapControl.instance.chunk_size;
+		MapControl.instance.doUpdateFlora(chunk_x, chunk_y);
 		if (field.road)
 		{
-			MapControl.instance.doUpdateRoads(num, num2);
+			MapControl.instance.doUpdateRoads(chunk_x, chunk_y);
 		}
 		// A field that just sank into the sea or rose into mountains loses its flag, object, road
 		// and tower, and forest or higher types fall back to Grass.
@@ -1172,10 +1166,10 @@ public class EditorManager : MonoBehaviour
 		{
 			for (int k = 0; k < 6; k++)
 			{
-				MapField field2 = field.neighbors[k];
+				MapField neighbor = field.neighbors[k];
 				// Neighbors are refreshed once without recursing or levelling, which stops the
 				// update from spreading over the whole map.
-				this.updateField(field2, !field2.isSea(), field2.isMountains(), false, false, false);
+				this.updateField(neighbor, !neighbor.isSea(), neighbor.isMountains(), false, false, false);
 			}
 		}
 	}
@@ -1187,14 +1181,14 @@ public class EditorManager : MonoBehaviour
 		{
 			return 0f;
 		}
-		float num = field.height;
+		float sum = field.height;
 		for (int i = 0; i < 6; i++)
 		{
-			num += field.neighbors[i].height;
+			sum += field.neighbors[i].height;
 		}
 		// The field and its six neighbors are averaged with equal weight, so heights 1 and six
 		// times 0 give about 0.14.
-		return num / 7f;
+		return sum / 7f;
 	}
 
 	public void hideCursor()
