@@ -26,7 +26,7 @@ public class MapGenerator {
 				// Per-cell factor between 0.2 and 0.3 that scales how much height a cell gains
 				// from higher neighbours.
 				erodability[x, y] = Random.value * 0.1f + 0.2f;
-                moisture[x, y] = Noise.Generate((float)x * 0.05f, (float)y * 0.05f);
+                moisture[x, y] = Noise.Generate(x * 0.05f, y * 0.05f);
 			}
 		}
 
@@ -139,7 +139,7 @@ public class MapGenerator {
 				for (int y = 0; y < height; y++) {
 					// Cells above 1.2 are jittered between -0.4 and +0.2 every pass, which breaks
 					// up flat mountain tops.
-					if (map_heights_tmp[x, y] > 1.2f) {
+					if (map_heights_tmp[x, y] > GameSetup.ELEVATION_MOUNTAIN) {
 						map_heights_tmp[x, y] += Random.Range(-0.4f, 0.2f);
 					}
 					map[x, y].height = map_heights_tmp[x, y];
@@ -152,9 +152,9 @@ public class MapGenerator {
 			for (int y = 0; y < height; y++) {
 				if (map[x, y].type != FieldType.Grass) continue;
 
-				int nb_water = 0;
-                int nb_gower = 0;
-                float gar = 0;
+				int nb_land = 0;
+                int nb_higher = 0;
+                float max_nb_height = 0;
 				if (map[x, y].height < 0.1f) {
 					// check lakes
 					for (int i = 0; i < 6; i++) {
@@ -164,21 +164,21 @@ public class MapGenerator {
                         }
 
                         if (n.height > 0) {
-							++nb_water;
+							++nb_land;
 						}
 					}
 
 					// A low cell with more than three land neighbours is raised to 0.1 and becomes
 					// land. Otherwise a near-zero cell is pushed to -0.1, so no shore sits at
 					// exactly 0.
-					if (nb_water > 3) {
+					if (nb_land > 3) {
 						map_heights_tmp[x, y] = 0.1f;
 					} else if(map[x,y].height > -0.1f && map[x,y].height < 0.1f) {
 						map_heights_tmp[x, y] = -0.1f;
 					}
 				}
 
-                if (map[x, y].height > 1.2f) {
+                if (map[x, y].height > GameSetup.ELEVATION_MOUNTAIN) {
                     // check mountains
                     for (int i = 0; i < 6; i++) {
                         MapField n = getNeighbor(map, x, y, i);
@@ -186,17 +186,17 @@ public class MapGenerator {
                             continue;
                         }
 
-                        if (gar < n.height) gar = n.height;
+                        if (max_nb_height < n.height) max_nb_height = n.height;
 
                         if (n.height >= map[x, y].height) {
-                            ++nb_gower;
+                            ++nb_higher;
                         }
                     }
 
                     // Flattens a lone peak more than 25% above its highest neighbour down to that
                     // neighbour's height.
-                    if (nb_gower == 0 && gar * 1.25f < map[x,y].height) {
-                        map_heights_tmp[x, y] = gar;
+                    if (nb_higher == 0 && max_nb_height * 1.25f < map[x,y].height) {
+                        map_heights_tmp[x, y] = max_nb_height;
                     }
                 }
 
@@ -205,7 +205,7 @@ public class MapGenerator {
 
         for (int x = 0; x < width; x++) {
             for (int y = 0; y < height; y++) {
-                if(map_heights_tmp[x,y] > 1.2f) {
+                if(map_heights_tmp[x,y] > GameSetup.ELEVATION_MOUNTAIN) {
                     // Spreads mountain heights about 1.75: 2.0 becomes about 2.25 and 1.5 becomes
                     // about 1.25.
                     map_heights_tmp[x, y] += (map_heights_tmp[x, y] - 1.75f)*1.01f;
@@ -325,8 +325,7 @@ public class MapGenerator {
 
 				if (goodForBuildings(map, suburb, x, y)) {
 					if (Random.value < 0.1f) {
-						float r1 = Random.value;
-						if (r1 < 0.8) {
+						if (Random.value < 0.8) {
 							if (Random.value < 0.1f) {
 								map[x, y].type = FieldType.City;
 							} else {
@@ -427,7 +426,7 @@ public class MapGenerator {
 				} else {
 					erodability[x, y] = Random.value * 0.1f + 0.2f;
 				}
-				moisture[x, y] = Noise.Generate((float)x * 0.05f, (float)y * 0.05f);
+				moisture[x, y] = Noise.Generate(x * 0.05f, y * 0.05f);
 			}
 		}
 
@@ -523,7 +522,7 @@ public class MapGenerator {
 
 			for (int x = 0; x < width; x++) {
 				for (int y = 0; y < height; y++) {
-					if (map_heights_tmp[x, y] > 1.2f) {
+					if (map_heights_tmp[x, y] > GameSetup.ELEVATION_MOUNTAIN) {
 						map_heights_tmp[x, y] += Random.Range(-0.4f, 0.2f);
 					}
 					map[x, y].height = map_heights_tmp[x, y];
@@ -536,9 +535,9 @@ public class MapGenerator {
 			for (int y = 0; y < height; y++) {
 				if (map[x, y].type != FieldType.Grass) continue;
 
-				int nb_water = 0;
-				int nb_gower = 0;
-				float gar = 0;
+				int nb_land = 0;
+				int nb_higher = 0;
+				float max_nb_height = 0;
 				if (map[x, y].height < 0.1f) {
 					// check lakes
 					for (int i = 0; i < 6; i++) {
@@ -548,18 +547,18 @@ public class MapGenerator {
 						}
 
 						if (n.height > 0) {
-							++nb_water;
+							++nb_land;
 						}
 					}
 
-					if (nb_water > 3) {
+					if (nb_land > 3) {
 						map_heights_tmp[x, y] = 0.1f;
 					} else if(map[x,y].height > -0.1f && map[x,y].height < 0.1f) {
 						map_heights_tmp[x, y] = -0.1f;
 					}
 				}
 
-				if (map[x, y].height > 1.2f) {
+				if (map[x, y].height > GameSetup.ELEVATION_MOUNTAIN) {
 					// check mountains
 					for (int i = 0; i < 6; i++) {
 						MapField n = getNeighbor(map, x, y, i);
@@ -567,15 +566,15 @@ public class MapGenerator {
 							continue;
 						}
 
-						if (gar < n.height) gar = n.height;
+						if (max_nb_height < n.height) max_nb_height = n.height;
 
 						if (n.height >= map[x, y].height) {
-							++nb_gower;
+							++nb_higher;
 						}
 					}
 
-					if (nb_gower == 0 && gar * 1.25f < map[x,y].height) {
-						map_heights_tmp[x, y] = gar;
+					if (nb_higher == 0 && max_nb_height * 1.25f < map[x,y].height) {
+						map_heights_tmp[x, y] = max_nb_height;
 					}
 				}
 			}
@@ -583,7 +582,7 @@ public class MapGenerator {
 
 		for (int x = 0; x < width; x++) {
 			for (int y = 0; y < height; y++) {
-				if(map_heights_tmp[x,y] > 1.2f) {
+				if(map_heights_tmp[x,y] > GameSetup.ELEVATION_MOUNTAIN) {
 					map_heights_tmp[x, y] += (map_heights_tmp[x, y] - 1.75f)*1.01f;
 				}
 				map[x, y].height = map_heights_tmp[x, y];
@@ -686,8 +685,7 @@ public class MapGenerator {
 
 				if (goodForBuildings(map, suburb, x, y)) {
 					if (Random.value < 0.1f) {
-						float r1 = Random.value;
-						if (r1 < 0.8) {
+						if (Random.value < 0.8) {
 							if (Random.value < 0.1f) {
 								map[x, y].type = FieldType.City;
 							} else {
@@ -848,7 +846,7 @@ public class MapGenerator {
 
     static private bool goodForForest(MapField[,] map, int mx, int my) {
 		// Same test as goodForField, with a ceiling of 1.2.
-		if (map[mx, my].height < 0.1f || map[mx, my].height > 1.2f) return false;
+		if (map[mx, my].height < 0.1f || map[mx, my].height > GameSetup.ELEVATION_MOUNTAIN) return false;
 
         for (int i = 0; i < 6; i++) {
             MapField n = getNeighbor(map, mx, my, i);
@@ -856,7 +854,7 @@ public class MapGenerator {
                 continue;
             }
 
-            if (n.height < 0.1f || n.height > 1.2f)
+            if (n.height < 0.1f || n.height > GameSetup.ELEVATION_MOUNTAIN)
             {
                 return false;
             }
@@ -880,7 +878,7 @@ public class MapGenerator {
                 continue;
             }
 
-            if (n.height > 1.2f) {
+            if (n.height > GameSetup.ELEVATION_MOUNTAIN) {
                 return false;
             }
             
