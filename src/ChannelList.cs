@@ -211,7 +211,7 @@ public class ChannelList : MonoBehaviour
             int mx;
             int my;
 
-            bool submap = false;
+            bool equal = false;
 
             // The ten-thousands digit picks map size; e.g. id 123456 gives digit 2, so 60x60, seed
             // 3456, and the new generator because id/100000 is nonzero.
@@ -219,7 +219,7 @@ public class ChannelList : MonoBehaviour
             {
                 case 0: mx = 40; my = 40; break;
                 case 1: mx = 50; my = 50; break;
-                case 3: submap = true; mx = 60; my = 60; break;
+                case 3: equal = true; mx = 60; my = 60; break;
                 default: mx = 60; my = 60; break;
             }
 
@@ -227,7 +227,7 @@ public class ChannelList : MonoBehaviour
             // changes global random state.
             UnityEngine.Random.seed = (map_id % 100000) % 10000;
 
-            temp_map.setMapData(((map_id / 100000) == 0) ? MapGenerator.generateOld(mx, my) : MapGenerator.generate(mx, my), submap);
+            temp_map.setMapData(((map_id / 100000) == 0) ? MapGenerator.generateOld(mx, my) : MapGenerator.generate(mx, my), equal);
             temp_map.initializeMapQuickly();
             el.thumbnail.mainTexture = temp_map.createThumbnail();
 

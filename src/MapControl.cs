@@ -245,21 +245,21 @@ public class MapControl : MonoBehaviour, IMapControl
 
         if (m_current_map_id >= 0)
         {
-            bool has_towers = false;
+            bool equal = false;
             // The size digit must match the cases in mapIDtoInfo. Case 3 is the only size that
-            // places towers.
+            // is made symmetric.
             switch (m_current_map_id % 100000 / 10000)
             {
                 case 0: width = 40; height = 40; break;
                 case 1: width = 50; height = 50; break;
-                case 3: has_towers = true; width = 60; height = 60; break;
+                case 3: equal = true; width = 60; height = 60; break;
                 default: width = 60; height = 60; break;
             }
             // The hundred-thousands digit selects the generator. A zero means the old one, so
             // preset ids stay reproducible.
             defaultmap = (m_current_map_id / 100000 == 0) ? MapGenerator.generateOld(width, height) : MapGenerator.generate(width, height);
 
-            m_map.setMapData(defaultmap, has_towers);
+            m_map.setMapData(defaultmap, equal);
         }
 		// Empty map, only used in Map Editor
         else if (m_current_map_id == -1)
@@ -440,7 +440,7 @@ public class MapControl : MonoBehaviour, IMapControl
 
         updateDestruction();
 
-        updateContamintion();
+        updateContamination();
 
         // In the editor, the flora, road and normal rebuilds are batched to at most once a second,
         // because edits mark chunks dirty constantly.
@@ -474,23 +474,23 @@ public class MapControl : MonoBehaviour, IMapControl
 
         if (name == null) name = field.town_name;
 
-        GameObject prefab = null;
+        GameObject model = null;
 
         switch (field.type)
         {
-            case FieldType.City: prefab = Instantiate(city) as GameObject; addPlaceName(field, name); break;
-            case FieldType.Town: prefab = Instantiate(town) as GameObject; addPlaceName(field, name); break;
-            case FieldType.Factory: prefab = Instantiate(factory) as GameObject; addPlaceName(field, name); break;
+            case FieldType.City: model = Instantiate(city) as GameObject; addPlaceName(field, name); break;
+            case FieldType.Town: model = Instantiate(town) as GameObject; addPlaceName(field, name); break;
+            case FieldType.Factory: model = Instantiate(factory) as GameObject; addPlaceName(field, name); break;
             // Airports get a label but no model.
-            case FieldType.Airport: prefab = null; addPlaceName(field, name); break;
+            case FieldType.Airport: model = null; addPlaceName(field, name); break;
         }
 
-        if (prefab != null)
+        if (model != null)
         {
             Vector3 pos = new Vector3(field.x, field.getAbsHeight(), field.y);
-            prefab.transform.position = pos;
+            model.transform.position = pos;
 
-            IExplodable explodable = prefab.GetComponent(typeof(IExplodable)) as IExplodable;
+            IExplodable explodable = model.GetComponent(typeof(IExplodable)) as IExplodable;
             if (explodable != null) field.explodable = explodable;
 
             if (field.isPortTown())
@@ -832,16 +832,16 @@ public class MapControl : MonoBehaviour, IMapControl
                     BetterList<MapField> airports = GameManager.getGameLogic().getAirports();
                     if (airports == null || airports.size < 1) continue;
 
-                    foreach (MapField click_field in airports)
+                    foreach (MapField airport in airports)
                     {
-                        if (click_field == field) continue;
+                        if (airport == field) continue;
 
-                        int owner2 = click_field.ownedByParty;
+                        int owner2 = airport.ownedByParty;
                         // A party can nuke a field within AIRPORT_RANGE of one of its airports,
                         // unless it owns the field or has a pact with the owner.
                         if (owner2 >= 0 && field.ownedByParty != owner2 && !GameManager.getGameLogic().isPact(owner2, owner1))
                         {
-                            if (click_field.distance(field) <= GameSetup.AIRPORT_RANGE) field.can_nuke[owner2] = true;
+                            if (airport.distance(field) <= GameSetup.AIRPORT_RANGE) field.can_nuke[owner2] = true;
                         }
 
                         for (int p = 0; p < GameSetup.MAX_PARTIES_COUNT; p++)
@@ -850,13 +850,13 @@ public class MapControl : MonoBehaviour, IMapControl
                             {
                                 // A party is unsafe in the zone two fields wider than strike range
                                 // around any airport it neither owns nor has a pact with.
-                                if (click_field.distance(field) <= GameSetup.AIRPORT_RANGE + 2) field.air_safe[p] = false;
+                                if (airport.distance(field) <= GameSetup.AIRPORT_RANGE + 2) field.air_safe[p] = false;
                             }
                         }
 
                         // Counts the airports that are too far to reach this field.
                         // isAirUnreachable reads this count.
-                        if (click_field.distance(field) > GameSetup.AIRPORT_RANGE + 2) field.air_unreachable++;
+                        if (airport.distance(field) > GameSetup.AIRPORT_RANGE + 2) field.air_unreachable++;
                     }
 
                 }
@@ -956,14 +956,14 @@ public class MapControl : MonoBehaviour, IMapControl
                     BetterList<MapField> airports = GameManager.getGameLogic().getAirports();
                     if (airports == null || airports.size < 1) continue;
 
-                    foreach (MapField click_field in airports)
+                    foreach (MapField airport in airports)
                     {
-                        if (click_field == field) continue;
+                        if (airport == field) continue;
 
-                        int owner2 = click_field.ownedByParty;
+                        int owner2 = airport.ownedByParty;
                         if (owner2 >= 0 && field.ownedByParty != owner2 && !GameManager.getGameLogic().isPact(owner2, owner1))
                         {
-                            if (click_field.distance(field) <= GameSetup.AIRPORT_RANGE) field.can_bomb[owner2] = true;
+                            if (airport.distance(field) <= GameSetup.AIRPORT_RANGE) field.can_bomb[owner2] = true;
                         }
                     }
 
@@ -1132,10 +1132,10 @@ public class MapControl : MonoBehaviour, IMapControl
 
                     // An edge counts as a border when the neighbor has another owner or is sea.
                     // The two adjacent edges are checked too, so the corner pieces can be shaped.
-                    bool neighbor = field.ownedByParty != field.neighbors[n].ownedByParty || field.neighbors[n].isSea();
-                    bool neighbor2 = field.ownedByParty != field.neighbors[(n + 1) % 6].ownedByParty || field.neighbors[(n + 1) % 6].isSea();
-                    bool neighbor3 = field.ownedByParty != field.neighbors[(6 + n - 1) % 6].ownedByParty || field.neighbors[(6 + n - 1) % 6].isSea();
-                    if (neighbor || neighbor3 || neighbor2)
+                    bool border_here = field.ownedByParty != field.neighbors[n].ownedByParty || field.neighbors[n].isSea();
+                    bool border_next = field.ownedByParty != field.neighbors[(n + 1) % 6].ownedByParty || field.neighbors[(n + 1) % 6].isSea();
+                    bool border_prev = field.ownedByParty != field.neighbors[(6 + n - 1) % 6].ownedByParty || field.neighbors[(6 + n - 1) % 6].isSea();
+                    if (border_here || border_prev || border_next)
                     {
 						float[] c;
 						// Maps the neighbor index to the hex side numbering that addBorder uses.
@@ -1143,7 +1143,7 @@ public class MapControl : MonoBehaviour, IMapControl
 						border = true;
                         // When only the adjacent edges are borders, two separate corner pieces are
                         // drawn, one for each end of the side.
-                        if (neighbor2 && neighbor3 && !neighbor)
+                        if (border_next && border_prev && !border_here)
                         {
                             c = new float[] { 0, 1, 0 };
                             addBorder(i, j, side, c);
@@ -1152,7 +1152,7 @@ public class MapControl : MonoBehaviour, IMapControl
                         }
                         else
                         {
-                            c = new float[] { 0, neighbor2 ? 1 : 0, neighbor3 ? 1 : 0 };
+                            c = new float[] { 0, border_next ? 1 : 0, border_prev ? 1 : 0 };
                             // A full border on this edge makes the strip opaque at both ends.
                             if (field.ownedByParty != field.neighbors[n].ownedByParty || field.neighbors[n].isSea()) { c[1] = c[2] = 1; }
                             addBorder(i, j, side, c);
@@ -1271,7 +1271,7 @@ public class MapControl : MonoBehaviour, IMapControl
                         }
                         // A destroyed special field loses its type. In explode, these types (and
                         // flagged fields) cannot drop below 0.25 except under a nuke.
-                        if ((byte)field.type >= 5) field.type = FieldType.Grass;
+                        if (field.type >= FieldType.Airport) field.type = FieldType.Grass;
                     }
                     else if (field.condition == 1f && field.smoke != null)
                     {
@@ -1289,7 +1289,7 @@ public class MapControl : MonoBehaviour, IMapControl
         if (modcolor) m_chunks[cx, cy].endModColor();
     }
 
-    private void updateContamintion()
+    private void updateContamination()
     {
         if (!m_do_update_contamination) return;
         m_do_update_contamination = false;
@@ -1476,12 +1476,12 @@ public class MapControl : MonoBehaviour, IMapControl
             if (field.neighbors[side].isSea())
             {
                 //Compare fields
-                int seas = 0;
+                int land_neighbors = 0;
                 for (int c = 0; c < 6; c++)
                 {
-                    if (!field.neighbors[c].isSea()) seas++;
+                    if (!field.neighbors[c].isSea()) land_neighbors++;
                 }
-                if (seas < 4) continue;
+                if (land_neighbors < 4) continue;
 
                 MapField n1, n2;
                 m_map.getVertexNeighbors(x, y, side, out n1, out n2);
@@ -1771,7 +1771,7 @@ public class MapControl : MonoBehaviour, IMapControl
             field.condition -= power;
             // Flagged fields never drop below 0.25. The special types are held there too, except
             // under a nuke.
-            if (field.hasFlag || ((!nuke) && (byte)field.type >= 5))
+            if (field.hasFlag || ((!nuke) && field.type >= FieldType.Airport))
             {
                 if (field.condition < 0.25f) field.condition = 0.25f;
             }
@@ -1797,7 +1797,7 @@ public class MapControl : MonoBehaviour, IMapControl
                 for (int i = 0; i < 6; i++)
                 {
                     MapField n = field.neighbors[i];
-                    if (n.condition > 0f && (byte)n.type >= 5) continue;
+                    if (n.condition > 0f && n.type >= FieldType.Airport) continue;
                     if (n.height < minh) minh = n.height;
                 }
             }
@@ -1813,7 +1813,7 @@ public class MapControl : MonoBehaviour, IMapControl
                 for (int i = 0; i < 6; i++)
                 {
                     MapField n = field.neighbors[i];
-                    if (n.condition > 0f && (byte)n.type >= 5) continue;
+                    if (n.condition > 0f && n.type >= FieldType.Airport) continue;
                     if (n.height > 0.1f && n.condition <= 0f)
                     {
                         n.height = minh - 0.5f;
@@ -1836,7 +1836,7 @@ public class MapControl : MonoBehaviour, IMapControl
                             for (int k = 0; k < 6; k++)
                             {
                                 MapField n3 = n2.neighbors[k];
-                                if (n3.condition > 0f && (byte)n3.type >= 5 && n3.height < minh2) minh2 = n3.height;
+                                if (n3.condition > 0f && n3.type >= FieldType.Airport && n3.height < minh2) minh2 = n3.height;
                             }
                             if (n2.height < minh2)
                             {
@@ -1901,7 +1901,7 @@ public class MapControl : MonoBehaviour, IMapControl
                 sw.Write(type_compressed);
                 // A name string is written only for these type values. Deserialize and Validate
                 // use the same test, so the streams stay aligned.
-                if ((byte)field.type >= 5) sw.Write(field.getCityName());
+                if (field.type >= FieldType.Airport) sw.Write(field.getCityName());
                 sw.Write(field.ownedByParty);
 
                 // In game-state saves, armies go into the per-party section near the end instead.
@@ -1981,15 +1981,12 @@ public class MapControl : MonoBehaviour, IMapControl
         sw.Close();
         byte[] rawdata = Compression.Compress(ms.GetBuffer());
 
-        string base64data = Convert.ToBase64String (rawdata);
-        
-        return base64data;
+        return Convert.ToBase64String (rawdata);
     }
 
     public MapField[,] Deserialize(int slot)
     {
-        string base64data = PlayerPrefs.GetString("map_slot_" + slot);
-        return Deserialize(base64data);
+        return Deserialize(PlayerPrefs.GetString("map_slot_" + slot));
     }
 
     /// <summary>
@@ -2066,11 +2063,11 @@ public class MapControl : MonoBehaviour, IMapControl
                 {
                     if (MapField.SERIALIZATION_TYPE_CONV[k] == type_compressed)
                     {
-                        ret[i, j].type = (FieldType)(byte)k;
+                        ret[i, j].type = (FieldType)k;
                     }
                 }
 
-                if ((byte)ret[i, j].type >= 5) ret[i, j].town_name = sr.ReadString();
+                if (ret[i, j].type >= FieldType.Airport) ret[i, j].town_name = sr.ReadString();
                 ret[i, j].ownedByParty = sr.ReadInt32();
 
                 // The army attaches itself to the field array passed in. It is not kept here.
@@ -2134,13 +2131,13 @@ public class MapControl : MonoBehaviour, IMapControl
                 {
                     if (MapField.SERIALIZATION_TYPE_CONV[k] == type_compressed)
                     {
-                        ret[i, j].type = (FieldType)(byte)k;
+                        ret[i, j].type = (FieldType)k;
                     }
                 }
 
                 // In the legacy layout, name strings exist for types 7 and above, not 5 and above
                 // as in the current format.
-                if ((byte)ret[i, j].type >= 7) ret[i, j].town_name = sr.ReadString();
+                if (ret[i, j].type >= FieldType.Town) ret[i, j].town_name = sr.ReadString();
 
                 // Legacy Capital fields become a City with a flag, matching how the current format
                 // marks capitals.
@@ -2168,8 +2165,7 @@ public class MapControl : MonoBehaviour, IMapControl
 
     public static bool Validate(int slot, out string title, out string author, bool check_for_multiplayer)
     {
-        string data = PlayerPrefs.GetString("map_slot_" + slot.ToString());
-        return Validate(data, out title, out author, check_for_multiplayer);
+        return Validate(PlayerPrefs.GetString("map_slot_" + slot.ToString()), out title, out author, check_for_multiplayer);
     }
 
     /// <summary>
@@ -2237,11 +2233,11 @@ public class MapControl : MonoBehaviour, IMapControl
                     {
                         if (MapField.SERIALIZATION_TYPE_CONV[k] == type_compressed)
                         {
-                            ft = (FieldType)(byte)k;
+                            ft = (FieldType)k;
                         }
                     }
 
-                    if ((byte)ft >= 5) sr.ReadString();
+                    if (ft >= FieldType.Airport) sr.ReadString();
                     sr.ReadInt32();
 
                     // In multiplayer mode only flagged Cities count as capitals. Otherwise any
@@ -2330,11 +2326,11 @@ public class MapControl : MonoBehaviour, IMapControl
                     {
                         if (MapField.SERIALIZATION_TYPE_CONV[k] == type_compressed)
                         {
-                            ft = (FieldType)(byte)k;
+                            ft = (FieldType)k;
                         }
                     }
 
-                    if ((byte)ft >= 7) sr.ReadString();
+                    if (ft >= FieldType.Town) sr.ReadString();
                     if (ft == FieldType.Capital)
                     {
                         capitals_cnt++;

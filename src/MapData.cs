@@ -94,7 +94,7 @@ public class MapData {
 		}
 
 		if (mEqual) {
-			mMap = MakeSymetric(mMap);
+			mMap = MakeSymmetric(mMap);
 		}
 	}
 
@@ -154,7 +154,7 @@ public class MapData {
 					// be a road destination.
 					if (field.road_to_x > 0 || field.road_to_y > 0) {
 						MapField start_field = mMap[i, j];
-						MapField finish_field = mMap[(int)field.road_to_x, (int)field.road_to_y];
+						MapField finish_field = mMap[field.road_to_x, field.road_to_y];
 						MapField[] path = PathFinder.findPath(start_field, finish_field, null, -1, true, false, start_field.hasFlag || finish_field.hasFlag, false, false);
 						if (path == null) {
 							continue;
@@ -201,7 +201,7 @@ public class MapData {
 		// Mirroring must come after road building so the roads are copied, and before addField so
 		// the control sees the new grid.
 		if (mEqual) {
-			mMap = MakeSymetric(mMap);
+			mMap = MakeSymmetric(mMap);
 		}
 
 		for (int i = 0; i < mWidth; ++i) {
@@ -219,7 +219,7 @@ public class MapData {
 	/// Builds a new grid by flood-filling outward from the middle tile with SymNode. Tiles it does
 	/// not reach stay null; completeFieldData then turns them into grass at height -1.
 	/// </summary>
-	private MapField[,] MakeSymetric(MapField[,] map) {
+	private MapField[,] MakeSymmetric(MapField[,] map) {
 		int width = map.GetLength(0);
 		int height = map.GetLength(1);
 		// For a 21x21 map, 10.5 rounds to 10 (banker's rounding), so the middle tile is (10,10).
@@ -456,9 +456,7 @@ public class MapData {
 
 	private Color getSnowColor(int x, int y) {
 		float noiseb = 0.8f + SimplexNoise.Noise.Generate(x * 0.5f, y * 0.5f) * 0.3f;
-		float noiser = noiseb;
-		float noiseg = noiseb;
-		return new Color(noiser, noiseg, noiseb);
+		return new Color(noiseb, noiseb, noiseb);
 	}
 
 	public Texture2D createThumbnail() {
@@ -475,8 +473,7 @@ public class MapData {
 				} else {
 					int mx = (int)(mWidth / 120.0f * x);
 					int my = (int)(mHeight / 120.0f * y);
-					Color32 c = mMap[mx, my].getSimpleColor();
-					color[y * 128 + x] = c;
+					color[y * 128 + x] = mMap[mx, my].getSimpleColor();
 				}
 			}
 		}
@@ -495,7 +492,7 @@ public class MapData {
 	}
 
 	public MapField getNewDummy(MapField field) {
-		MapField n = new MapField() {
+		return new MapField() {
 			map_x = field.map_x,
 			map_y = field.map_y,
 			x = field.x,
@@ -504,7 +501,6 @@ public class MapData {
 			color = field.color,
 			dummy = true
 		};
-		return n;
 	}
 
 	public float getVInterpolatedHeight(int x, int y, int v) {

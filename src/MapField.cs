@@ -98,7 +98,7 @@ public class MapField : FieldBase {
 			}
 			// A town-class type (7 or above) that was unowned records its first owner as
 			// friendlyParty.
-			if (base.ownedByParty < 0 && (int)type >= 7) {
+			if (base.ownedByParty < 0 && type >= FieldType.Town) {
 				friendlyParty = value;
 			}
 			base.ownedByParty = value;
@@ -164,10 +164,10 @@ public class MapField : FieldBase {
 	public void init() {
 		neighbors = new MapField[6];
 
-		can_bomb = new bool[6];
-		can_nuke = new bool[6];
+		can_bomb = new bool[GameSetup.MAX_PARTIES_COUNT];
+		can_nuke = new bool[GameSetup.MAX_PARTIES_COUNT];
 
-		air_safe = new bool[6];
+		air_safe = new bool[GameSetup.MAX_PARTIES_COUNT];
 
 		color = current_color = Color.black;
 		sea_color = current_sea_color = Color.black;
@@ -205,7 +205,7 @@ public class MapField : FieldBase {
 			return false;
 		}
 		for (int i = 0; i < 6; ++i) {
-			if (neighbors[i] != null && (int)neighbors[i].type >= 7) {
+			if (neighbors[i] != null && neighbors[i].type >= FieldType.Town) {
 				return true;
 			}
 		}
@@ -214,7 +214,7 @@ public class MapField : FieldBase {
 
 	private bool? m_is_porttown;
 	public bool isPortTown() {
-		if ((int)type < 7) {
+		if (type < FieldType.Town) {
 			return false;
 		}
 		if (MapControl.instance.editor) {
@@ -229,7 +229,7 @@ public class MapField : FieldBase {
 	}
 
 	public bool checkIfPortTown() {
-		if ((int)type < 7) {
+		if (type < FieldType.Town) {
 			return false;
 		}
 		for (int i = 0; i < 6; ++i) {
