@@ -205,8 +205,8 @@ public class Cameraman : MonoBehaviour {
 
 		float new_x = transform.position.x;
 		float new_y = transform.position.z;
-		float tileW = ((float)MapControl.instance.width / 4f);
-		float tileH = ((float)MapControl.instance.height / 4f) * 0.75f;
+		float tileW = (MapControl.instance.width / 4f);
+		float tileH = (MapControl.instance.height / 4f) * 0.75f;
 
 		bool check = false;
 

@@ -62,9 +62,7 @@ public class MapObject : MeshControl {
 			// The triangle index that was hit is passed on to the controller, so it depends on the
 			// triangle order that addField wrote.
 			if (collider.Raycast (ray, out hit, Mathf.Infinity)) {
-				MapField field = m_ctrl.getFieldByTriangleIdx (m_chunk_x, m_chunk_y, hit.triangleIndex);
-				
-				m_over_field = field;
+				m_over_field = m_ctrl.getFieldByTriangleIdx (m_chunk_x, m_chunk_y, hit.triangleIndex);
 				GameManager.setHoveredField (m_over_field);
 				EditorManager.setHoveredField (m_over_field);
 			}
@@ -533,14 +531,14 @@ public class MapObject : MeshControl {
 		
 		// Airport and the types after it, and tiles above height 1, are never flipped or rotated,
 		// so their texture stays aligned between neighbours.
-		bool lowland = field.type >= FieldType.Airport || field.height > 1f;
+		bool keep_orientation = field.type >= FieldType.Airport || field.height > 1f;
 		
-		bool flipUV_X = lowland ? false : Random.value <= 0.5f;
-		bool flipUV_Y = lowland ? false : Random.value <= 0.5f;
+		bool flipUV_X = keep_orientation ? false : Random.value <= 0.5f;
+		bool flipUV_Y = keep_orientation ? false : Random.value <= 0.5f;
 		
 		// Random.value lies in [0, 1], so the rotation is 0..4 and only reaches 5 when the value
 		// is exactly 1.
-		int randomRotation = lowland ? 0 : (int)(Random.value * 5f);
+		int randomRotation = keep_orientation ? 0 : (int)(Random.value * 5f);
 		
 		int coord_idx = 0;
 		for (i = 0; i < 7; i++) {			
@@ -700,12 +698,12 @@ public class MapObject : MeshControl {
 			}
 		}
 		
-		bool lowland = field.type >= FieldType.Airport || field.height > 1f;
+		bool keep_orientation = field.type >= FieldType.Airport || field.height > 1f;
 		
-		bool flipUV_X = lowland ? false : Random.value <= 0.5f;
-		bool flipUV_Y = lowland ? false : Random.value <= 0.5f;
+		bool flipUV_X = keep_orientation ? false : Random.value <= 0.5f;
+		bool flipUV_Y = keep_orientation ? false : Random.value <= 0.5f;
 		
-		int randomRotation = lowland ? 0 : (int)(Random.value * 5f);
+		int randomRotation = keep_orientation ? 0 : (int)(Random.value * 5f);
 		
 		int coord_idx = 0;
 		for (i = 0; i < 7; i++) {

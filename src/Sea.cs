@@ -25,8 +25,7 @@ public class Sea : MeshControl
             {
                 // Triangle index maps back to a field, so the mesh triangle order must match what
                 // the map control expects.
-                MapField field = m_ctrl.getFieldByTriangleIdx(m_chunk_x, m_chunk_y, hit.triangleIndex);
-                m_over_field = field;
+                m_over_field = m_ctrl.getFieldByTriangleIdx(m_chunk_x, m_chunk_y, hit.triangleIndex);
                 GameManager.setHoveredField(m_over_field);
                 EditorManager.setHoveredField(m_over_field);
             }

@@ -25,9 +25,9 @@ public class SlotSelector : MonoBehaviour {
     }
 
     void updateSlotInfo() {
-        string map_name, real_name;
+        string map_name, author;
 
-        m_occupied = MapControl.Validate(m_current_slot, out map_name, out real_name, false);
+        m_occupied = MapControl.Validate(m_current_slot, out map_name, out author, false);
 
         if (m_occupied) {
             slot_label.text = "" + m_current_slot + ": " + map_name;
