@@ -211,11 +211,9 @@ public class Ziutek : MonoBehaviour
     {
         MapField flag_field = GameManager.getGameLogic().getPartyFlag( seat );
 
-		float morale = ( float )total_morale;
-
         // Average morale below 0.35 triggers a speech. With 4 armies totalling 1.2 morale the
         // average is 0.3, so a speech is given.
-        if ( morale / armies.size < 0.35f && GameManager.getSpeechesLeft( seat ) > 0 )
+        if ( total_morale / armies.size < 0.35f && GameManager.getSpeechesLeft( seat ) > 0 )
         {
             GameManager.instance.giveSpeech( seat );
             GameManager.takeAISpeech( seat );
@@ -225,8 +223,8 @@ public class Ziutek : MonoBehaviour
         // exceeds MAX_ORDERS_PER_TURN. It never runs on easy.
         if ( m_defense_turns[ seat ] <= GameSetup.MAX_ORDERS_PER_TURN && !GameManager.easy )
         {
-            BetterList<Army> check = new BetterList<Army>();
-            BetterList<Army> check2 = new BetterList<Army>();
+            BetterList<Army> enemy_armies = new BetterList<Army>();
+            BetterList<Army> own_armies = new BetterList<Army>();
             bool airport = false;
 
             // A 17x17 box around the flag. getField returns null off-map, and those fields are
@@ -243,26 +241,26 @@ public class Ziutek : MonoBehaviour
                         airport = true;
 
                     if ( field.ownedByParty != seat && field.army != null && !GameManager.getGameLogic().isPact( seat, field.ownedByParty ) )
-                        check.Add( field.army );
+                        enemy_armies.Add( field.army );
                     else if ( field.ownedByParty == seat && field.army != null && !field.army.isMoving() )
-                        check2.Add( field.army );
+                        own_armies.Add( field.army );
                 }
 
             float enemy_power = 0;
             float friend_power = 0;
             float highest = 0;
 
-            for ( int i = 0; i < check.size; i++ )
+            for ( int i = 0; i < enemy_armies.size; i++ )
             {
-                enemy_power += check[ i ].power;
+                enemy_power += enemy_armies[ i ].power;
 
-                float this_power = check[ i ].power;
+                float this_power = enemy_armies[ i ].power;
                 if ( this_power > highest )
                     highest = this_power;
             }
 
-            for ( int i = 0; i < check2.size; i++ )
-                friend_power += check2[ i ].power;
+            for ( int i = 0; i < own_armies.size; i++ )
+                friend_power += own_armies[ i ].power;
 
             if ( enemy_power > 0 )
                 danger = true;
@@ -279,7 +277,7 @@ public class Ziutek : MonoBehaviour
                     m_defense_turns[ seat ] = 0;
 
                 if ( urgent || !attack( armies, seat ) )
-                    return defendFlag( seat, check, check2, armies, urgent );
+                    return defendFlag( seat, enemy_armies, own_armies, armies, urgent );
             }
         }
 
@@ -348,14 +346,14 @@ public class Ziutek : MonoBehaviour
                 }
                 else if ( urgent )
                 {
-                    bool b = false;
+                    bool flag_moved = false;
                     // Relocating the flag needs its army and a flag move left. Candidates are
                     // owned City-or-better fields with no flag, reachable within MAX_PATH_LENGTH.
                     if ( flag_field.army != null && GameManager.GetFlagMoves( seat ) > 0 )
                     {
                         BetterList<MapField> mine = GameManager.getGameLogic().GetPartyFields( seat );
                         float least_enemy = 0;
-                        MapField leastsafe = null;
+                        MapField safest = null;
 
                         foreach ( MapField my_field in mine )
                         {
@@ -411,19 +409,19 @@ public class Ziutek : MonoBehaviour
                             {
                                 // Among the candidates, the one with the least scanned enemy power
                                 // wins.
-                                if ( leastsafe == null || least_enemy > enemyp )
+                                if ( safest == null || least_enemy > enemyp )
                                 {
-                                    leastsafe = my_field;
+                                    safest = my_field;
                                     least_enemy = enemyp;
                                 }
                             }
                         }
 
-                        if ( leastsafe != null )
+                        if ( safest != null )
                         {
-                            b = true;
+                            flag_moved = true;
 
-                            moveArmy( flag_field.army, leastsafe, seat, 1.0f, true );
+                            moveArmy( flag_field.army, safest, seat, 1.0f, true );
                             m_defense_turns[ seat ]++;
                             return true;
                         }
@@ -431,7 +429,7 @@ public class Ziutek : MonoBehaviour
 
                     // If the flag cannot relocate, the counter-attack army is pulled back onto the
                     // flag instead.
-                    if ( !b && counter_attack_with != null )
+                    if ( !flag_moved && counter_attack_with != null )
                     {
                         moveArmy( counter_attack_with, flag_field, seat, 1.0f );
 
@@ -566,23 +564,23 @@ public class Ziutek : MonoBehaviour
         Army what_to_move = null;
         bool danger = false;
 
-        BetterList<Army> army = GameManager.getGameLogic().GetPartyArmies( seat );
+        BetterList<Army> armies = GameManager.getGameLogic().GetPartyArmies( seat );
 
-        if ( army.size <= 0 )
+        if ( armies.size <= 0 )
             return;
 
         float total_morale = 0.0f;
-        for ( int i = 0; i < army.size; i++ )
-            total_morale += army[ i ].morale;
+        for ( int i = 0; i < armies.size; i++ )
+            total_morale += armies[ i ].morale;
 
-        // With MAX_ORDERS_PER_TURN = 5, ORDERS = 20, so the first 20 orders follow the ranked area
+        // With MAX_ORDERS_PER_TURN = 4, ORDERS = 16, so the first 16 orders follow the ranked area
         // list.
         int ORDERS = GameSetup.MAX_ORDERS_PER_TURN * 4;
 
         if ( m_move_id[ seat ] < ORDERS )
         {
             // Defense is skipped during the first MAX_ORDERS_PER_TURN orders.
-            if ( m_move_id[ seat ] >= GameSetup.MAX_ORDERS_PER_TURN && defense( army, seat, total_morale, ref danger ) )
+            if ( m_move_id[ seat ] >= GameSetup.MAX_ORDERS_PER_TURN && defense( armies, seat, total_morale, ref danger ) )
                 return;
 
             float[] to_do_values = new float[ ORDERS ];
@@ -625,17 +623,17 @@ public class Ziutek : MonoBehaviour
             {
                 MapField to_where = to_do[ m_move_id[ seat ] ];
 
-                for ( int i = 0; i < army.size; i++ )
+                for ( int i = 0; i < armies.size; i++ )
                 {
-                    if ( army[ i ].isMoving() )
+                    if ( armies[ i ].isMoving() )
                         continue;
 
                     // After the opening phase, the flag's army is not sent on ranked targets.
-                    if ( m_move_id[ seat ] > GameSetup.MAX_ORDERS_PER_TURN && army[ i ].@field.hasFlag )
+                    if ( m_move_id[ seat ] > GameSetup.MAX_ORDERS_PER_TURN && armies[ i ].@field.hasFlag )
                         continue;
 
-                    if ( what_to_move == null || what_to_move.@field.distance( to_where ) > army[ i ].@field.distance( to_where ) )
-                        what_to_move = army[ i ];
+                    if ( what_to_move == null || what_to_move.@field.distance( to_where ) > armies[ i ].@field.distance( to_where ) )
+                        what_to_move = armies[ i ];
                 }
             }
 
@@ -655,7 +653,7 @@ public class Ziutek : MonoBehaviour
             }
         }
 
-        if ( defense( army, seat, total_morale, ref danger ) )
+        if ( defense( armies, seat, total_morale, ref danger ) )
             return;
 
         // Decays the defense counter by one per non-defensive order, never below zero.
@@ -664,12 +662,12 @@ public class Ziutek : MonoBehaviour
         if ( m_defense_turns[ seat ] < 0 )
             m_defense_turns[ seat ] = 0;
         
-        if ( attack( army, seat ) )
+        if ( attack( armies, seat ) )
             return;
 
-        if ( m_move_id[ seat ] > GameSetup.MAX_ORDERS_PER_TURN * 3 && total_morale / army.size < 0.7f && !GameManager.easy )
+        if ( m_move_id[ seat ] > GameSetup.MAX_ORDERS_PER_TURN * 3 && total_morale / armies.size < 0.7f && !GameManager.easy )
         {
-            if ( improveMorale( seat, army ) )
+            if ( improveMorale( seat, armies ) )
                 return;
         }
 
@@ -712,45 +710,45 @@ public class Ziutek : MonoBehaviour
         float best_value = 0.0f;
         int use_area = -1;
 
-        float best_distance = 0;
+        float best_power = 0;
         what_to_move = null;
 
-        for ( int i = 0; i < army.size; i++ )
+        for ( int i = 0; i < armies.size; i++ )
         {
-            if ( army[ i ].isMoving() )
+            if ( armies[ i ].isMoving() )
                 continue;
 
             // A flag army under 4000 power (or in danger) stays home while the seat has over 3 armies.
-            if ( army[ i ].@field.hasFlag && ( ( army[ i ].power < 4000 || danger ) && army.size > 3 ) )
+            if ( armies[ i ].@field.hasFlag && ( ( armies[ i ].power < 4000 || danger ) && armies.size > 3 ) )
                 continue;
 
-            if ( army[ i ].attacker >= 0 )
+            if ( armies[ i ].attacker >= 0 )
             {
-                MapField elem = GameManager.getGameLogic().getPartyFlag( army[ i ].attacker );
+                MapField enemy_flag = GameManager.getGameLogic().getPartyFlag( armies[ i ].attacker );
 
                 // An army marked against an enemy flag waits up to 4x MAX_ORDERS_PER_TURN orders
                 // for reinforcements, unless its power already reaches 1.5x the flag's power.
-                if ( elem != null && army[ i ].waitForReinforcement >= 0 && m_move_id[ seat ] - army[ i ].waitForReinforcement <= GameSetup.MAX_ORDERS_PER_TURN * 4 && army[ i ].power < elem.power * 1.5f )
+                if ( enemy_flag != null && armies[ i ].waitForReinforcement >= 0 && m_move_id[ seat ] - armies[ i ].waitForReinforcement <= GameSetup.MAX_ORDERS_PER_TURN * 4 && armies[ i ].power < enemy_flag.power * 1.5f )
                     continue;
 
-                if ( m_move_id[ seat ] - army[ i ].waitForReinforcement > GameSetup.MAX_ORDERS_PER_TURN * 4 )
-                    army[ i ].waitForReinforcement = -1;
+                if ( m_move_id[ seat ] - armies[ i ].waitForReinforcement > GameSetup.MAX_ORDERS_PER_TURN * 4 )
+                    armies[ i ].waitForReinforcement = -1;
             }
 
-            // Picks the strongest eligible army. best_distance holds power here.
-            float this_value = army[ i ].power;
+            // Picks the strongest eligible army.
+            float this_value = armies[ i ].power;
 
             if ( what_to_move == null )
             {
-                what_to_move = army[ i ];
-                best_distance = this_value;
+                what_to_move = armies[ i ];
+                best_power = this_value;
             }
             else
             {
-                if ( this_value > best_distance )
+                if ( this_value > best_power )
                 {
-                    what_to_move = army[ i ];
-                    best_distance = this_value;
+                    what_to_move = armies[ i ];
+                    best_power = this_value;
                 }
             }
         }
@@ -892,17 +890,17 @@ public class Ziutek : MonoBehaviour
         {
             if ( field.army != null && field.army.waitForReinforcement >= 0 )
             {
-                float i = 600;
+                float worth = 600;
 
                 if ( m_current_target[ party ] != null )
                 {
-                    i -= distance( field, m_current_target[ party ] ) * 5; // priorytet na blizszy atak
+                    worth -= distance( field, m_current_target[ party ] ) * 5; // priorytet na blizszy atak
 
                     if ( field.army.attacker == m_current_target[ party ].ownedByParty )
-                        i *= 2;
+                        worth *= 2;
                 }
 
-                return i;
+                return worth;
             }
 
             return 0.0f;
@@ -1137,25 +1135,25 @@ public class Ziutek : MonoBehaviour
                     use = path[ ( path.Length ) - 1 ];
                 else for ( int j = 0; j < 6; j++ )
                 {
-                    MapField blep = path[ ( path.Length ) - 1 ].neighbors[ j ];
+                    MapField neighbor = path[ ( path.Length ) - 1 ].neighbors[ j ];
 
-                    if ( GameManager.getGameLogic().towerPlacable( blep, seat ) )
+                    if ( GameManager.getGameLogic().towerPlacable( neighbor, seat ) )
                     {
-                        use = blep;
+                        use = neighbor;
                         break;
                     }
                 }
 
                 if ( use != null )
                 {
-                    bool an = true;
+                    bool place_tower = true;
 
                     // With no towers left, the weakest owned tower is moved, if its guarded power
                     // is below the new spot's. Guarded power is the field's power plus that of
                     // owned neighbors.
                     if ( GameManager.getTowersLeft( seat ) <= 0 )
                     {
-                        an = false;
+                        place_tower = false;
                         float p = use.power;
 
                         for ( int j = 0; j < 6; j++ )
@@ -1189,13 +1187,13 @@ public class Ziutek : MonoBehaviour
 
                         if ( least_worth != null )
                         {
-                            an = true;
+                            place_tower = true;
 
                             GameManager.instance.placeTower( least_worth, seat );
                         }
                     }
 
-                    if ( an )
+                    if ( place_tower )
                     {
                         GameManager.instance.placeTower( use, seat );
                     }
