@@ -545,26 +545,26 @@ public class GameLogic
 
     private void attackField(Army army, MapField field)
     {
-        float num1 = (float)army.power;
-        float num2 = (float)field.power;
+        float attacker_power = army.power;
+        float defender_power = field.power;
         float intensity;
         // Battles at Factory-or-higher fields have their explosion intensity capped at 0.25;
         // elsewhere it runs up to 1.
         if (field.type >= FieldType.Factory)
         {
-            intensity = Mathf.Clamp(Mathf.Min(num1, num2) / 250f, 0f, 0.25f);
+            intensity = Mathf.Clamp(Mathf.Min(attacker_power, defender_power) / 250f, 0f, 0.25f);
         }
         else
         {
-            intensity = Mathf.Clamp01(Mathf.Min(num1, num2) / 250f);
+            intensity = Mathf.Clamp01(Mathf.Min(attacker_power, defender_power) / 250f);
         }
         int size = army.power;
-        if (num1 <= num2)
+        if (attacker_power <= defender_power)
         {
             size += field.army.power;
             // The loser's relative strength scales down the winner. Attacker 100 against 400
             // leaves the defender with 1 - 100/400 = 75% of its troops.
-            float f = 1f - num1 / num2;
+            float f = 1f - attacker_power / defender_power;
             field.army.manpower *= f;
             field.army.tankpower *= f;
             size -= field.army.power;
@@ -581,7 +581,7 @@ public class GameLogic
             size += field.army.power;
             bool hadMen = army.manpower > 0f;
             bool hadTanks = army.tankpower > 0f;
-            float f = 1f - num2 / num1;
+            float f = 1f - defender_power / attacker_power;
             army.manpower *= f;
             army.tankpower *= f;
             // A winning attacker keeps at least one man and one tank of each kind it had, so it
@@ -629,15 +629,14 @@ public class GameLogic
             {
                 // Besides the six neighbours, each one also hits two of its own neighbours in the
                 // same and next direction, spreading the strike outward.
-                int n2 = (o + n) % 6;
-                MapField field2 = neighbor.neighbors[n2];
-                if (field2 == null)
+                MapField outer = neighbor.neighbors[(o + n) % 6];
+                if (outer == null)
                     continue;
-                size = (int)Mathf.Clamp(0.2f * destroyAllFieldArmies(field2), 0f, 10f);
-                if (field2.isSea() || field2.condition <= 0)
+                size = (int)Mathf.Clamp(0.2f * destroyAllFieldArmies(outer), 0f, 10f);
+                if (outer.isSea() || outer.condition <= 0)
                     continue;
-                MapControl.instance.explode(field2, field2.getCCondition(), size, false, false, true);
-                field2.toxic = true;
+                MapControl.instance.explode(outer, outer.getCCondition(), size, false, false, true);
+                outer.toxic = true;
             }
         }
         size = (int)Mathf.Clamp(0.2f * destroyAllFieldArmies(field), 0f, 10f);
@@ -817,17 +816,17 @@ public class GameLogic
 			m_last_power = getPartyPower(seat);
 		if (seat == GameManager.GetPlayerSeat() && mPlayerTurnsID[seat] != 1)
 		{
-			float acurr_power = getPartyPower(seat);
+			float curr_power = getPartyPower(seat);
 			int outcome;
-			if (m_last_power - acurr_power < -50f)
+			if (m_last_power - curr_power < -50f)
 			    outcome = 1;
-			else if (m_last_power - acurr_power > 50f)
+			else if (m_last_power - curr_power > 50f)
 			    outcome = -1;
 			else
 			    outcome = 0;
 			if (SoundTrack.instance != null)
 			    SoundTrack.instance.updateTrack(outcome);
-			m_last_power = acurr_power;
+			m_last_power = curr_power;
 		}
 		// The flag-moved mark lasts this seat's turn.
 		mFlagMoved[seat] = false;
@@ -884,11 +883,11 @@ public class GameLogic
             this.mDanger[seat] = false;
         // A speech starts a fresh immunity window and restores full morale.
         this.mImmunity[seat] = mPlayerTurnsID[seat];
-        foreach (Army status in this.GetPartyArmies(seat))
+        foreach (Army army in this.GetPartyArmies(seat))
         {
-            if (status.getParty() != seat)
+            if (army.getParty() != seat)
                 continue;
-            status.morale = 1;
+            army.morale = 1;
         }
     }
 
@@ -991,11 +990,10 @@ public class GameLogic
 	private void checkLandClaim(MapField field, int party)
 	{
 		BetterList<MapField> fields = new BetterList<MapField>();
-		MapField start = field;
 		int old_party = field.ownedByParty;
 		// The flood fill fails on reaching land that is neither party's or has power; only fully
 		// enclosed pockets change owner.
-		if (_checkLandClaim(start, party, old_party, ref fields))
+		if (_checkLandClaim(field, party, old_party, ref fields))
         {
 		    for (int i = 0; i < fields.size; i++)
             {
