@@ -133,9 +133,9 @@ public class GameManager : MonoBehaviour
 		}
 		set
 		{
-			bool b = m_paused;
+			bool was_paused = m_paused;
 			m_paused = value;
-			if (b == true && m_paused == false)
+			if (was_paused == true && m_paused == false)
 			{
 				if (!isSingleplayer() || !isGameOver())
 				{
@@ -1617,8 +1617,8 @@ public class GameManager : MonoBehaviour
 		
 		field.condition = 1f;
 		
-		int chunk_x = (int)(field.map_x / MapControl.instance.chunk_size);
-		int chunk_y = (int)(field.map_y / MapControl.instance.chunk_size);
+		int chunk_x = field.map_x / MapControl.instance.chunk_size;
+		int chunk_y = field.map_y / MapControl.instance.chunk_size;
 		
 		MapControl.instance.doUpdateDestruction(chunk_x, chunk_y);
 		
@@ -2065,9 +2065,9 @@ public class GameManager : MonoBehaviour
 		turnID = buffer.ReadInt32();
 		TableControl.instance.takeSeat(buffer.ReadInt32());
 		m_player_seat = TableControl.getLocalPlayerSeat();
-		byte b = buffer.ReadByte();
-		autopause = (b & 1) == 0 ? false : true;
-		easy = (b & 2) == 0 ? false : true;
+		byte flags = buffer.ReadByte();
+		autopause = (flags & 1) == 0 ? false : true;
+		easy = (flags & 2) == 0 ? false : true;
 		show_tutorial = false;
 
 		Ziutek.instance.deserializeAIData(buffer);
@@ -2090,14 +2090,14 @@ public class GameManager : MonoBehaviour
 					map[x, y].friendlyParty = buffer.ReadSByte();
 				}
 				map[x, y].crosses = buffer.ReadByte();
-				b = buffer.ReadByte();
-				map[x, y].toxic = (b & 1) == 0 ? false : true;
-				if ((b & 2) != 0)
+				flags = buffer.ReadByte();
+				map[x, y].toxic = (flags & 1) == 0 ? false : true;
+				if ((flags & 2) != 0)
 				{
 					MapData.completeFieldCoords(map[x,y],x, y);
 					map[x, y].tower = true;
 				}
-				if ((b & 4) != 0)
+				if ((flags & 4) != 0)
 				{
 					MapData.completeFieldCoords(map[x, y], x, y);
 					map[x, y].ship = (GameObject)Instantiate(ship);
@@ -2322,20 +2322,20 @@ public class GameManager : MonoBehaviour
 		}
 
 		m_logic.addPact(seat_a, seat_b);
-		int seatSpeech = -1;
+		int partner_seat = -1;
 
 		if (seat_a == GetPlayerSeat())
 		{
-			seatSpeech = seat_b;
+			partner_seat = seat_b;
 		}
 		if (seat_b == GetPlayerSeat())
 		{
-			seatSpeech = seat_a;
+			partner_seat = seat_a;
 		}
 
-		if (seatSpeech >= 0)
+		if (partner_seat >= 0)
 		{
-			pact_info.show (seatSpeech);
+			pact_info.show (partner_seat);
 		}
 	}
 	
