@@ -659,7 +659,7 @@ public class Army : MonoBehaviour {
 
         m_will_move = will_move;
 
-        MapField tmp = mDestination;
+        MapField destination = mDestination;
         mDestination = null;
         MapField old_field = field;
 
@@ -670,7 +670,7 @@ public class Army : MonoBehaviour {
 
         // Landing can end in combat that destroys this army, so the state is checked again before
         // any further changes.
-        GameManager.getGameLogic().LandArmy(this, tmp);
+        GameManager.getGameLogic().LandArmy(this, destination);
 
         mFlying = false;
 
@@ -878,20 +878,18 @@ public class Army : MonoBehaviour {
                 m_move_cost = buffer.ReadSingle();
                 // Movement restarts from the saved position, with the elapsed move time reset to
                 // zero.
-                Vector3 target_position = new Vector3(buffer.ReadSingle(), buffer.ReadSingle(), buffer.ReadSingle());
-
-                transform.position = target_position;
+                transform.position = new Vector3(buffer.ReadSingle(), buffer.ReadSingle(), buffer.ReadSingle());
                 m_start_position = transform.position;
 
-                BetterList<MapField> buff = new BetterList<MapField>();
+                BetterList<MapField> path = new BetterList<MapField>();
                 for (int i = 0; i < path_len; i++) {
                     int n_map_x = buffer.ReadInt32();
                     int n_map_y = buffer.ReadInt32();
-                    buff.Add(map[n_map_x, n_map_y]);
+                    path.Add(map[n_map_x, n_map_y]);
                 }
-                if (buff.size > 0) {
-                    mDestination = buff[0];
-                    m_path = buff.ToArray();
+                if (path.size > 0) {
+                    mDestination = path[0];
+                    m_path = path.ToArray();
                 }
             }
         }

@@ -16,8 +16,7 @@ public class GameSetup
 	{
 		get {
 			float i = _VERSION*100000;
-			int j = (int)i + _BUILD; 
-			return j;
+			return (int)i + _BUILD;
 		}
 	}
 

@@ -32,7 +32,6 @@ public class Toxic : MeshControl
         MapField field = map.getField(x, y);
 
         int vstart = avert.Count;
-        int istart = aind.Count;
 
         for (int j = 0; j < 7; j++)
         {
